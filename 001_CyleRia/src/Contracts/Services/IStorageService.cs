@@ -1,0 +1,9 @@
+namespace CyleRia.Contracts.Services
+{
+    public interface IStorageService
+    {
+        string GetExternalDirectory();
+        string GetExternalDirectoryOld();
+        long GetAvailableSpace(bool internalStorage = true);
+    }
+}

@@ -1,0 +1,15 @@
+namespace CyleRia.Controls.VideoPlayer
+{
+    public enum MediaStateEnum
+    {
+        Unknown,
+        Stopped,
+        Starting,
+        Playing,
+        Seeking,
+        Paused,
+        Loaded,
+        Finished,
+        Error
+    }
+}

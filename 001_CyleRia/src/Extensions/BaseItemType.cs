@@ -1,0 +1,8 @@
+namespace CyleRia.Extensions
+{
+    public enum BaseItemType
+    {
+        Class,
+        Program
+    }
+}

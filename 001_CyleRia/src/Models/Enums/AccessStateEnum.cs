@@ -1,0 +1,12 @@
+namespace CyleRia.Models.Enums
+{
+    public enum AccessStateEnum
+    {
+        Unknown,
+        DeviceRegisteredTrial,
+        DeviceRegisteredTrialExpired,
+        UserRegisteredTrial,
+        UserRegisteredTrialExpired,
+        Subscription
+    }
+}

@@ -1,0 +1,10 @@
+namespace CyleRia.Models.Enums
+{
+    public enum DownloadStateEnum
+    {
+        NotDownloaded,
+        Queued,
+        Downloading,
+        Downloaded
+    }
+}

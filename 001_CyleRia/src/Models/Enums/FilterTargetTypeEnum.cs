@@ -1,0 +1,9 @@
+namespace CyleRia.Models.Enums
+{
+    public enum FilterTargetTypeEnum
+    {
+        AllClasses,
+        Favorites,
+        Downloads
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyleRia.Models.Enums
+{
+    public enum MenuStateEnum
+    {
+        NotSelected,
+        Selected,
+        NotAvailable
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+
+namespace CyleRia.Services
+{
+    public interface IErrorTracker
+    {
+        void TrackError(Exception exception);
+        void TrackError(string error);
+    }
+}

@@ -1,0 +1,9 @@
+namespace CyleRia.ViewModels
+{
+    public enum ContentEnum
+    {
+        Details,
+        Classes,
+        Guide
+    }
+}

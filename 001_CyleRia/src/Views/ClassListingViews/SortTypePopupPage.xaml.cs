@@ -1,0 +1,28 @@
+using FFImageLoading.Transformations;
+using Realms;
+using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
+using CyleRia.Effects;
+using CyleRia.Resources;
+using CyleRia.RestApiClient.Enums;
+using CyleRia.ViewModels.Classes;
+using static CyleRia.Resources.FilterClassListEnum;
+
+namespace CyleRia.Views.ClassListingViews
+{
+    [XamlCompilation(XamlCompilationOptions.Compile)]
+    public partial class SortTypePopupPage
+    {
+        /// <summary>
+        /// bindingContext must expose SortOptionList and SelectedSortItem, whose items need
+        /// SortName and IsActive.
+        /// </summary>
+        public SortTypePopupPage(object bindingContext)
+        {
+            // Set before InitializeComponent so the XAML bindings resolve against this context as
+            // they are built.
+            this.BindingContext = bindingContext;
+            InitializeComponent();
+        }
+    }
+}

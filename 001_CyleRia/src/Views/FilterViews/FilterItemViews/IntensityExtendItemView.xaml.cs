@@ -1,0 +1,19 @@
+using CyleRia.Controls;
+using CyleRia.Enums;
+using CyleRia.Statics;
+using Xamarin.Forms;
+using FFImageLoading.Forms;
+using CyleRia.ViewModels.FilterViewModels;
+using CyleRia.Models;
+
+namespace CyleRia.Views.FilterViews.FilterItemViews
+{
+public partial class IntensityExtendItemView : RepeaterView
+{
+	public IntensityExtendItemView ()
+	{
+		// Row taps bind through Parent, so the host view must expose IntensitySelectedCommand.
+		InitializeComponent ();
+    }
+}
+}
