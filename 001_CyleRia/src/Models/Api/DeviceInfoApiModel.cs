@@ -1,0 +1,6 @@
+namespace CyleRia.Models.Api
+{
+    public class DeviceInfoApiModel
+    {
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CyleRia.Models.Api
+{
+    public class ProgramCollectionApiModel
+    {
+        public List<ProgramApiModel> ProgramListItems { get; set; }
+    }
+}
