@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using Realms;
-using CyleRia.Enums;
 
 namespace CyleRia.Models.Database
 {

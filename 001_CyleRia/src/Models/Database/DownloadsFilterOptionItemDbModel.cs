@@ -1,6 +1,5 @@
 using System;
 using Realms;
-using CyleRia.Enums;
 
 namespace CyleRia.Models.Database
 {

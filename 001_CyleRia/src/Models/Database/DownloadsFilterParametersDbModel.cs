@@ -1,5 +1,4 @@
 using Realms;
-using CyleRia.Enums;
 
 namespace CyleRia.Models.Database
 {

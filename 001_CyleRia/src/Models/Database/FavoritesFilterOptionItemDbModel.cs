@@ -1,0 +1,19 @@
+using Realms;
+
+namespace CyleRia.Models.Database
+{
+    public class FavoritesFilterOptionItemDbModel : RealmObject
+    {
+        [PrimaryKey]
+        public string Id { get; set; }
+        public int Type { get; set; }
+        public string Category { get; set; }
+        public string FilterItemName { get; set; }
+        public string Description { get; set; }
+        public bool IsSelected { get; set; }
+        [Preserve]
+        public FavoritesFilterOptionItemDbModel()
+        {
+        }
+    }
+}
