@@ -5,14 +5,9 @@ using Prism.Navigation;
 using CyleRia.Controls;
 using System;
 using Realms;
-using CyleRia.Models.Realms;
 using System.Collections.ObjectModel;
-using Prism.Services;
 using CyleRia.Managers;
-using Sharpnado.Presentation.Forms;
-using CyleRia.Views.PhoneViews.Core;
 using CyleRia.Effects;
-using CyleRia.Common.Helpers;
 using CyleRia.Models.Enums;
 using CyleRia.Helpers.TemplateSelectors;
 using CyleRia.Convertors;
@@ -23,6 +18,8 @@ namespace CyleRia.Views.PhoneViews.HomeViews
 {
     public partial class HomePage : CustomContentPage
     {
+        private HomePage root;
+
         /// <summary>
         /// Builds the page in code instead of XAML. Converters and the item templates are added to
         /// Resources before the layout, because GetResource looks them up there when the grid and
@@ -90,7 +87,7 @@ namespace CyleRia.Views.PhoneViews.HomeViews
                     new Setter { Property = Frame.CornerRadiusProperty, Value = 0f },
                     new Setter { Property = Frame.HasShadowProperty, Value = false },
                     new Setter { Property = View.MarginProperty, Value = new Thickness(0) },
-                    new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0) },
+                    new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0) },
                     new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Center }
                 }
             };
@@ -370,9 +367,42 @@ namespace CyleRia.Views.PhoneViews.HomeViews
             // default(T) is returned, so a missing color or style silently becomes the default.
             if (Resources.TryGetValue(key, out var value) || Application.Current?.Resources?.TryGetValue(key, out value) == true)
             {
+                // Font names such as "RobotoMedium" are OnPlatform<string>; its implicit conversion
+                // gives the running platform's value.
+                if (value is OnPlatform<T> onPlatform)
+                    return onPlatform;
                 return (T)value;
             }
             return default(T);
+        }
+
+        /// <summary>
+        /// Builds a row of two items: ItemView tiles for Item1 and Item2 in the itemsGrid columns.
+        /// </summary>
+        private sealed class ItemsTemplateLoader
+        {
+            internal object[] parentValues;
+            internal HomePage root;
+
+            internal object LoadDataTemplate()
+            {
+                var grid = new Grid
+                {
+                    Style = root.FindStyle("itemsGrid"),
+                    Margin = new Thickness(20, 0)
+                };
+
+                var firstItem = new ItemView { ParentPage = root };
+                firstItem.SetBinding(BindingContextProperty, "Item1");
+                grid.Children.Add(firstItem);
+
+                var secondItem = new ItemView { ParentPage = root };
+                Grid.SetColumn(secondItem, 1);
+                secondItem.SetBinding(BindingContextProperty, "Item2");
+                grid.Children.Add(secondItem);
+
+                return new ViewCell { View = grid };
+            }
         }
     }
 }

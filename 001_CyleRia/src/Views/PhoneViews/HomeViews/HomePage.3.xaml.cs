@@ -1,7 +1,6 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CyleRia.Helpers;
-using CyleRia.Prism;
 
 namespace CyleRia.Views.PhoneViews.HomeViews
 {

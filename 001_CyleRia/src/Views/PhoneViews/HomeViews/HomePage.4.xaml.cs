@@ -1,12 +1,9 @@
 using System.Diagnostics.CodeAnalysis;
 using FFImageLoading.Forms;
 using CyleRia.Controls;
-using CyleRia.Core.Helpers;
-using CyleRia.ViewModels.Main.MobileViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CyleRia.Events;
-using CyleRia.Views.PhoneViews.PlayerViews;
 
 namespace CyleRia.Views.PhoneViews.HomeViews
 {
@@ -85,6 +82,20 @@ namespace CyleRia.Views.PhoneViews.HomeViews
                 return value as Style;
 
             return null;
+        }
+
+        /// <summary>
+        /// Builds the item-and-last row from CreateViewAllItemTemplate.
+        /// </summary>
+        private sealed class ItemAndLastTemplateLoader
+        {
+            internal object[] parentValues;
+            internal HomePage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateViewAllItemTemplate().CreateContent();
+            }
         }
     }
 }

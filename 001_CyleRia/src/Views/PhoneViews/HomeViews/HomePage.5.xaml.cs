@@ -1,9 +1,7 @@
 using FFImageLoading.Forms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CyleRia.Constants;
 using CyleRia.Controls;
-using CyleRia.DataAccessLayer;
 using CyleRia.Helpers.TemplateSelectors;
 using CyleRia.Models.Enums;
 using CyleRia.Models.Views;
@@ -11,14 +9,8 @@ using CyleRia.ViewModels;
 
 namespace CyleRia.Views.PhoneViews.HomeViews
 {
-    [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class HomePage : CustomContentPage
     {
-        public HomePage()
-        {
-            InitializeComponent();
-        }
-
         private DataTemplate CreateViewAllItemsTemplate()
         {
             return new DataTemplate(() =>
@@ -82,6 +74,20 @@ namespace CyleRia.Views.PhoneViews.HomeViews
                 return (Style)appStyle;
 
             return null;
+        }
+
+        /// <summary>
+        /// Builds the last-and-empty row from CreateViewAllItemsTemplate.
+        /// </summary>
+        private sealed class LastAndEmptyTemplateLoader
+        {
+            internal object[] parentValues;
+            internal HomePage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateViewAllItemsTemplate().CreateContent();
+            }
         }
     }
 }

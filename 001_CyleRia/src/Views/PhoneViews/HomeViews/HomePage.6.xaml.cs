@@ -34,7 +34,7 @@ namespace CyleRia.Views.PhoneViews.HomeViews
             filterFrameStyle.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 20f });
             filterFrameStyle.Setters.Add(new Setter { Property = Frame.HasShadowProperty, Value = false });
             filterFrameStyle.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0d) });
-            filterFrameStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = new Thickness(4d, 0d) });
+            filterFrameStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(4d, 0d) });
             // The same IsInternetConnectivity value that greys the frame also disables it, so
             // offline buttons stop taking taps as well as changing colour.
             filterFrameStyle.Setters.Add(new Setter { Property = VisualElement.IsEnabledProperty, Value = new Binding("IsInternetConnectivity") });
@@ -128,6 +128,20 @@ namespace CyleRia.Views.PhoneViews.HomeViews
             }
 
             return null;
+        }
+
+        /// <summary>
+        /// Builds the list header, the time filter buttons, from LoadTimeFilterHeader.
+        /// </summary>
+        private sealed class ListHeaderTemplateLoader
+        {
+            internal object[] parentValues;
+            internal HomePage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.LoadTimeFilterHeader();
+            }
         }
 
         #endregion

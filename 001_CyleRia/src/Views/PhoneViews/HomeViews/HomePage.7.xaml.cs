@@ -1,11 +1,7 @@
 using CyleRia.Controls;
 using CyleRia.Models.Database;
 using CyleRia.Models.Enums;
-using CyleRia.Views.PhoneViews.HomeViews.Categories.CategoryButton;
 using Xamarin.Forms.Xaml;
-using CyleRia.Static.EventAggregator.Events.Base;
-using CyleRia.Static.EventAggregator;
-using CyleRia.Views.PhoneViews.HomeViews.Search;
 using Xamarin.Forms;
 using Newtonsoft.Json.Linq;
 
@@ -47,6 +43,20 @@ namespace CyleRia.Views.PhoneViews.HomeViews
             });
 
             return template;
+        }
+
+        /// <summary>
+        /// Builds the group header row from LoadDataTemplate.
+        /// </summary>
+        private sealed class GroupHeaderTemplateLoader
+        {
+            internal object[] parentValues;
+            internal HomePage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.LoadDataTemplate().CreateContent();
+            }
         }
     }
 }

@@ -14,6 +14,14 @@ namespace CyleRia.Views.TabletViews.HomeViews {
     
     [global::Xamarin.Forms.Xaml.XamlFilePathAttribute("Views/TabletViews/HomeViews/HomePage.xaml")]
     public partial class HomePage : global::CyleRia.Controls.CustomContentPage {
+        private HomePage root;
+        private ColumnDefinition beginnerButtonWidth;
+        private ColumnDefinition goalButtonWidth;
+        private ColumnDefinition joinButtonWidth;
+        private RoundButton begginerButton;
+        private RoundButton goalButton;
+        private RoundButton joinButton;
+
         private void InitializeComponent() {
             var userStateToVisibilityConvertor = new UserStateToVisibilityConvertor();
             Resources = new ResourceDictionary
@@ -123,7 +131,7 @@ namespace CyleRia.Views.TabletViews.HomeViews {
                     new Setter { Property = VisualElement.BackgroundColorProperty, Value = Color.White },
                     new Setter { Property = Frame.CornerRadiusProperty, Value = 5f },
                     new Setter { Property = View.MarginProperty, Value = new Thickness(0) },
-                    new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0) },
+                    new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0) },
                     new Setter { Property = Frame.BorderColorProperty, Value = GetResource<Color>("DarkGreyColor") },
                     new Setter { Property = Grid.RowProperty, Value = 0 },
                     new Setter { Property = Grid.RowSpanProperty, Value = 2 }
@@ -253,7 +261,7 @@ namespace CyleRia.Views.TabletViews.HomeViews {
                     new Setter { Property = Frame.CornerRadiusProperty, Value = 0f },
                     new Setter { Property = Frame.HasShadowProperty, Value = false },
                     new Setter { Property = View.MarginProperty, Value = new Thickness(0) },
-                    new Setter { Property = Layout.PaddingProperty, Value = new Thickness(0) },
+                    new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = new Thickness(0) },
                     new Setter { Property = View.VerticalOptionsProperty, Value = LayoutOptions.Center },
                     new Setter { Property = VisualElement.HeightRequestProperty, Value = 35d }
                 }

@@ -5,7 +5,6 @@ using CyleRia.Controls;
 using CyleRia.Helpers;
 
 namespace CyleRia.Views.TabletViews.HomeViews {
-    [XamlFilePath("Views/TabletViews/HomeViews/HomePage.xaml")]
     public partial class HomePage : CustomContentPage {
 
         /// <summary>
@@ -60,7 +59,7 @@ namespace CyleRia.Views.TabletViews.HomeViews {
             {
                 Margin = new Thickness(14, 36),
                 TextColor = Color.White,
-                Style = (Style)GetTemplateResource("RobotoMedium"),
+                FontFamily = GetResource<string>("RobotoMedium"),
                 FontSize = 12,
                 VerticalOptions = LayoutOptions.Start,
                 HorizontalOptions = LayoutOptions.Start
@@ -252,6 +251,20 @@ namespace CyleRia.Views.TabletViews.HomeViews {
             if (Resources != null && Resources.TryGetValue(key, out var value))
                 return value;
             return Application.Current.Resources[key];
+        }
+
+        /// <summary>
+        /// Builds one class card for HomePageControl from CreateClassItemCell.
+        /// </summary>
+        private sealed class ClassItemTemplateLoader
+        {
+            internal object[] parentValues;
+            internal HomePage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateClassItemCell();
+            }
         }
     }
 }

@@ -85,5 +85,19 @@ namespace CyleRia.Views.TabletViews.HomeViews
             }
             return Color.Default;
         }
+
+        /// <summary>
+        /// Builds one program card for HomePageControl from CreateItemTemplate.
+        /// </summary>
+        private sealed class ProgramItemTemplateLoader
+        {
+            internal object[] parentValues;
+            internal HomePage root;
+
+            internal object LoadDataTemplate()
+            {
+                return root.CreateItemTemplate().CreateContent();
+            }
+        }
     }
 }

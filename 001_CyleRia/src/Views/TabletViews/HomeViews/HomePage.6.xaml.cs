@@ -5,8 +5,11 @@ namespace CyleRia.Views.TabletViews.HomeViews
 
     public partial class HomePage : CyleRia.Controls.CustomContentPage
     {
-        private sealed partial class aq
+        private sealed partial class LabelTemplateLoader
         {
+            internal object[] parentValues;
+            internal HomePage root;
+
             /// <summary>
             /// Builds one group header: title on the left, an outlined "view all" button on the
             /// right.
@@ -26,7 +29,7 @@ namespace CyleRia.Views.TabletViews.HomeViews
                 };
                 titleLabel.SetBinding(Label.TextProperty, new Binding("Title", converter: (IValueConverter)FindResource("stringCaseConverter")));
                 titleLabel.FontSize = 20d;
-                titleLabel.FontFamily = (string)FindResource("RobotoMedium");
+                titleLabel.FontFamily = GetResource<string>("RobotoMedium");
                 titleLabel.VerticalOptions = LayoutOptions.Center;
                 titleLabel.VerticalTextAlignment = TextAlignment.End;
                 titleLabel.TextColor = (Color)FindResource("DarkPurpleColor");
