@@ -51,11 +51,11 @@ namespace CyleRia.Managers
                 Timeout = TimeSpan.FromSeconds(ConstantHelper.RequestTimeout)
             }, new RefitSettings
             {
-                JsonSerializerSettings = new JsonSerializerSettings()
+                ContentSerializer = new NewtonsoftJsonContentSerializer(new JsonSerializerSettings()
                 {
                     NullValueHandling = NullValueHandling.Ignore,
                     DefaultValueHandling = DefaultValueHandling.Ignore
-                }
+                })
             });
 
             _filterRepository = filterRepository;
@@ -164,7 +164,7 @@ namespace CyleRia.Managers
             _filterRepository.SaveFilterState(filter, FilterTargetTypeEnum.Favorites);
         }
 
-        public async Task<(List<ClassModel> Items, int CurrentPage, int ItemsPerPage, int TotalPages, int TotalItems)>
+        public async Task<(List<ClassModel> yogaClasses, int pageIndex, int pageSize, int totalPages, int count)>
             GetClasses(FilterModel filter, string sortType, bool favoritesOnly = false, int page = 0, int countPerPage = 20)
         {
             LogHelper.Debug(@"Started");

@@ -225,7 +225,7 @@ namespace CyleRia.Managers
 
         public List<ClassModel> GetDownalodedClasses(FilterModel filter)
         {
-            var classDbModels = _downloadRepository.GetDownloadedClasses();
+            IEnumerable<ClassDbModel> classDbModels = _downloadRepository.GetDownloadedClasses();
 
             if (filter != null)
             {

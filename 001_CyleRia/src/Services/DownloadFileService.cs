@@ -33,7 +33,7 @@ namespace CyleRia.Services
         {
             var file = fileQueue.File;
             var pauseToken = fileQueue.CancelationSource.Token;
-            var progress = fileQueue.Progress;
+            IProgress<(FileModel file, IProgress<double> progressUi)> progress = fileQueue.Progress;
             if (file.Downloded)
             {
                 return file;

@@ -1,6 +1,5 @@
 using System.Windows.Input;
 using Acr.UserDialogs;
-using Prism.Common;
 using Prism.Navigation;
 using Rg.Plugins.Popup.Services;
 using CyleRia.Contracts.Managers;

@@ -1,5 +1,4 @@
 using Prism.Navigation;
-using Rg.Plugins.Popup.Extensions;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -261,7 +261,7 @@ namespace CyleRia.ViewModels
 
             IsSelectedClasses = true;
             // An unset beginner setting counts as intermediate.
-            UserState = (Settings.IsNewToYoga ?? false) ? UserStateEnum.Beginner : UserStateEnum.Intermediate;
+            UserState = (Settings.IsNewToYoga ?? false) ? UserStateEnum.Beginer : UserStateEnum.Member;
         }
 
         /// <summary>
@@ -307,7 +307,7 @@ namespace CyleRia.ViewModels
             }
 
             FileExtension.CheckAndMoveFilesFromOldExtStoragePathToNew();
-            ReviewRequest.CheckAndFireReviewRequest(NavigationService);
+            ReviewRequest.CheckAndFireReviewRequest(NavigationService, false);
         }
 
         /// <summary>

@@ -755,7 +755,7 @@ namespace CyleRia.ViewModels
                 UserDialogs.Instance.HideLoading();
 
                 await NavigationService.ResetNavigation<MenuPageViewModel, NavigationPageViewModel, AccountPageViewModel>
-                (types: new[] { typeof(SubscriptionDetailsPageViewModel).FullName });
+                (deepNavigation: new[] { typeof(SubscriptionDetailsPageViewModel).FullName });
             }
             catch (InAppBillingPurchaseException ex)
             {

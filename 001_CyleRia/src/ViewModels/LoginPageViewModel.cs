@@ -104,7 +104,7 @@ namespace CyleRia.ViewModels
             navigationParams.Add(ConstantHelper.NavigatedFromParameter, _navigateFromType);
             if(this._navigateFromType == typeof(MenuPageViewModel))
             {
-                await this.NavigationService.NavigateFromMenuAsync<NavigationPageViewModel, RegisterPageViewModel>(navigationParams, hidePopup: true);
+                await this.NavigationService.NavigateFromMenuAsync<NavigationPageViewModel, RegisterPageViewModel>(navigationParams);
             } 
             else if(this._navigateFromType == typeof(AccountPageViewModel))
             {
@@ -114,7 +114,7 @@ namespace CyleRia.ViewModels
             }
             else
             {
-                await this.NavigationService.NavigateAsync<RegisterPageViewModel>(navigationParams, hidePopup: true);
+                await this.NavigationService.NavigateAsync<RegisterPageViewModel>(navigationParams);
             }
         });
         /// <summary>
@@ -258,7 +258,7 @@ namespace CyleRia.ViewModels
                                this._downloadManager.GetDownalodedClasses(new Models.Views.FilterModel())?.Count > 0 &&
                                this._navigateToType == null &&
                                this._navigateFromType == typeof(StartupPageViewModel) &&
-                               validAccessList.Contains(Managers.AccessManager.AccessState);
+                               validAccessList.Contains(AccessManager.AccessState);
         }
     }
 }

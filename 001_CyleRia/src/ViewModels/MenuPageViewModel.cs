@@ -52,7 +52,7 @@ namespace CyleRia.ViewModels
 						await this.Navigate<JoinPageViewModel>(item);
 					}),
 					IsAvailableOfflie = false,
-					ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.Disabled,
+					ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.NotAvailable,
 					ViewModelType = typeof(JoinPageViewModel)
 				};
 				if(index == -1 || MenuItems.Count <= index) {
@@ -69,7 +69,7 @@ namespace CyleRia.ViewModels
 		/// </summary>
 		private void UpdateAccountItem(MenuItemModel accountItem)
 		{
-			if(AccessManager.AccessState == AccessStateEnum.OverlayAccount ||
+			if(AccessManager.AccessState == AccessStateEnum.Unknown ||
 				AccessManager.AccessState == AccessStateEnum.DeviceRegisteredTrial ||
 				AccessManager.AccessState == AccessStateEnum.DeviceRegisteredTrialExpired)
 			{
@@ -116,7 +116,7 @@ namespace CyleRia.ViewModels
 				menuItem.IsItemSelected = false;
 			}
 			item.IsItemSelected = true;
-			await this.NavigationService.NavigateFromMenuAsync<NavigationPageViewModel, TViewModel>(item.NavigationParams, hidePopup: true);
+			await this.NavigationService.NavigateFromMenuAsync<NavigationPageViewModel, TViewModel>(item.NavigationParams);
 		}
 
 		public MenuPageViewModel(INavigationService navigationService, IEventAggregator eventAggregator, IDownloadManager downloadManager)
@@ -169,7 +169,7 @@ namespace CyleRia.ViewModels
 					}),
 					ViewModelType = typeof(AllClassesPageViewModel),
 					IsAvailableOfflie = false,
-					ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.Disabled
+					ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.NotAvailable
 				},
 				new MenuItemModel {
 					ImageName = "ic_all_programs.png",
@@ -179,7 +179,7 @@ namespace CyleRia.ViewModels
 					}),
 					ViewModelType = typeof(ProgramsPageViewModel),
 					IsAvailableOfflie = false,
-					ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.Disabled
+					ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.NotAvailable
 				},
 				new MenuItemModel {
 					ImageName = "ic_favorite.png",
@@ -197,7 +197,7 @@ namespace CyleRia.ViewModels
 						});
 					}),
 					ViewModelType = typeof(FavoritesPageViewModel),
-					ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.Disabled
+					ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.NotAvailable
 				},
 				new MenuItemModel {
 					ImageName = "ic_downloads.png",
@@ -220,7 +220,7 @@ namespace CyleRia.ViewModels
 			{
 				ImageName = "ic_account.png",
 				IsAvailableOfflie = false,
-				ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.Disabled
+				ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.NotAvailable
 			};
 			UpdateAccountItem(accountItem);
 
@@ -232,7 +232,7 @@ namespace CyleRia.ViewModels
 				}),
 				ViewModelType = typeof(SupportPageViewModel),
 				IsAvailableOfflie = false,
-				ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.Disabled
+				ItemState = ConnectivityService.IsConnected ? MenuStateEnum.NotSelected : MenuStateEnum.NotAvailable
 			};
 
 			MenuItemModel aboutItem = new MenuItemModel {
@@ -314,7 +314,7 @@ namespace CyleRia.ViewModels
 				}
 				else
 				{
-					menuItem.ItemState = menuItem.IsAvailableOfflie ? MenuStateEnum.NotSelected : MenuStateEnum.Disabled;
+					menuItem.ItemState = menuItem.IsAvailableOfflie ? MenuStateEnum.NotSelected : MenuStateEnum.NotAvailable;
 				}
 			}
 			MenuItemModel itemToSelect = null;
@@ -377,7 +377,7 @@ namespace CyleRia.ViewModels
 					}
 					else
 					{
-						item.ItemState = item.IsItemSelected ? MenuStateEnum.Selected : MenuStateEnum.Disabled;
+						item.ItemState = item.IsItemSelected ? MenuStateEnum.Selected : MenuStateEnum.NotAvailable;
 					}
 				}
 			}

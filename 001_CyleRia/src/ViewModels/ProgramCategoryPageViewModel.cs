@@ -1,6 +1,5 @@
 using Acr.UserDialogs;
 using Prism.Navigation;
-using Prism.Services;
 using System.Windows.Input;
 using CyleRia.Contracts.Managers;
 using CyleRia.Extensions;

@@ -1,7 +1,6 @@
 using Acr.UserDialogs;
 using Prism.Mvvm;
 using Prism.Navigation;
-using Prism.Services;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Collections.Specialized;

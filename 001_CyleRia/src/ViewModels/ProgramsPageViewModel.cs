@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Input;
 using Acr.UserDialogs;
-using Prism.Commands;
 using Prism.Navigation;
 using CyleRia.Contracts.Managers;
 using CyleRia.Contracts.Repositories;

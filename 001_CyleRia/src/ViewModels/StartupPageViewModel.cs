@@ -373,7 +373,7 @@ namespace CyleRia.ViewModels
                 var list = _downloadManager.GetDownalodedClasses(new FilterModel());
                 if (list?.Count > 0)
                 {
-                    ConnectivityService.InitiativeCheckStatus();
+                    ConnectivityService.InitiativeCheckStatus(false);
                     await NavigationService.ResetNavigation<MenuPageViewModel, NavigationPageViewModel, DownloadsPageViewModel>(new NavigationParameters { { ConstantHelper.NavigatingToParameter, typeof(DownloadsPageViewModel) } });
                 }
                 else

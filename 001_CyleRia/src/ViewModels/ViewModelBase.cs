@@ -191,7 +191,7 @@ namespace CyleRia.ViewModels
         /// Runs call and returns true when the current state is in the allowed list; otherwise
         /// shows the access popup of popupType and returns false without invoking call.
         /// </summary>
-        protected async Task<bool> ValidateAccess(System.Collections.Generic.List<AccessStateEnum> requiredAccesStates, string popupType, Action call)
+        protected async Task<bool> ValidateAccess(System.Collections.Generic.List<AccessStateEnum> requiredAccesStates, string popupType, Action call = null)
         {
             if (requiredAccesStates.Contains(AccessManager.AccessState))
             {

@@ -3,7 +3,7 @@ using Acr.UserDialogs;
 using CyleRia.Controls;
 using CyleRia.ViewModels;
 using Xamarin.Forms;
-using static CyleRia.Controls.VideoPlayer;
+using CyleRia.Controls.VideoPlayer;
 using CyleRia.Controls.VideoControl;
 using System.ComponentModel;
 

@@ -26,7 +26,7 @@ namespace CyleRia.Contracts.Managers
         /// Returns one page of classes along with several counts. The page is zero based with 20
         /// items per page by default, and favoritesOnly limits the results to favourites.
         /// </summary>
-        Task<(List<ClassModel> list, int classCount, int countAll, int countMy, int countNew)> GetClasses(FilterModel filter, string sortType, bool favoritesOnly = false, int page = 0, int countPerPage = 20);
+        Task<(List<ClassModel> yogaClasses, int pageIndex, int pageSize, int totalPages, int count)> GetClasses(FilterModel filter, string sortType, bool favoritesOnly = false, int page = 0, int countPerPage = 20);
         FilterModel GetSelectedFilters(FilterTargetTypeEnum targetType);
         Task<List<SortOptionModel>> GetSortingOptions(FilterTargetTypeEnum targetType);
         void SaveAllClassesSelectedSortOption(SortOptionModel sortOption);
@@ -45,7 +45,7 @@ namespace CyleRia.Contracts.Managers
         /// Fetches the class categories and program categories used by the home page in a single
         /// call.
         /// </summary>
-        Task<(List<ClassCategoryModel>, List<ProgramCategoryModel>)> GetHomePageData();
+        Task<(List<ClassCategoryModel> ClassCategories, List<ProgramCategoryModel> ProgramCategories)> GetHomePageData();
         Task<bool> SubscribeForChallenge(int programId, string email);
         Task<bool> RegisterDevice();
         Task<DeviceInfoApiModel> GetDeviceInfo();

@@ -25,11 +25,11 @@ namespace CyleRia.Contracts.Managers
         void DetachProgressIfDownloading(string url);
         List<ClassModel> GetDownalodedClasses(FilterModel filter);
         ClassModel GetDownloadedClass(int id);
-        DownloadStateEnum GetDownloadClassState(ClassModel classModel, bool updateData);
+        DownloadStateEnum GetDownloadClassState(ClassModel classModel, bool updateData = false);
         long GetTotalSizeOfFiles();
         void DeleteAllFiles();
         void StartDownloadingAfterLaunch();
         void SaveFilterState(FilterModel filter);
-        FilterModel GetFilters(bool selectedOnly);
+        FilterModel GetFilters(bool selectedOnly = false);
     }
 }

@@ -4,6 +4,6 @@ namespace CyleRia.Contracts.Services
 {
     public interface ITrackerService
     {
-        void TrackEvent(string eventName, Dictionary<string, string> parameters);
+        void TrackEvent(string eventName, Dictionary<string, string> parameters = null);
     }
 }

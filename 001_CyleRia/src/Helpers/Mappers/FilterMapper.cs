@@ -457,7 +457,7 @@ namespace CyleRia.Helpers.Mappers
         /// </summary>
         public static List<SortOptionModel> SortOptionsDbToSortOptions(this List<SortOptionDbModel> dbOptions, FilterTargetTypeEnum targetType)
         {
-            if (targetType == FilterTargetTypeEnum.Library)
+            if (targetType == FilterTargetTypeEnum.AllClasses)
                 return dbOptions.Select(o => new SortOptionModel()
                 {
                     SortName = o.SortName,

@@ -1,12 +1,8 @@
-using FFImageLoading.Transformations;
 using Realms;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CyleRia.Effects;
 using CyleRia.Resources;
-using CyleRia.RestApiClient.Enums;
-using CyleRia.ViewModels.Classes;
-using static CyleRia.Resources.FilterClassListEnum;
 
 namespace CyleRia.Views.ClassListingViews
 {

@@ -1,9 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CyleRia.Controls;
-using CyleRia.Models.BusinessModels;
 using CyleRia.ViewModels;
-using CyleRia.ViewModels.AllViewModels;
 
 namespace CyleRia.Views.PhoneViews
 {

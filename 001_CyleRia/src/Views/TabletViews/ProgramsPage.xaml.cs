@@ -1,7 +1,6 @@
 using System.Linq;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CyleRia.ApplicationConstants;
 using CyleRia.Controls;
 using CyleRia.Models.Views;
 

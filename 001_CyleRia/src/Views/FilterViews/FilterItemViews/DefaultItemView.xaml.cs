@@ -1,4 +1,3 @@
-using CyleRia.ViewModels.FilterViewModels;
 
 using Xamarin.Forms;
 

@@ -1,9 +1,6 @@
 using CyleRia.Controls;
-using CyleRia.Enums;
-using CyleRia.Statics;
 using Xamarin.Forms;
 using FFImageLoading.Forms;
-using CyleRia.ViewModels.FilterViewModels;
 using CyleRia.Models;
 
 namespace CyleRia.Views.FilterViews.FilterItemViews

@@ -4,7 +4,6 @@ using Rg.Plugins.Popup.Services;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CyleRia.Events;
-using CyleRia.Models.Domains;
 using CyleRia.ViewModels;
 using CyleRia.Views.ClassDetailsView;
 

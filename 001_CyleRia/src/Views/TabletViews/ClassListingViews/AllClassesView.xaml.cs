@@ -1,4 +1,3 @@
-using Prism.Common;
 using Prism.Navigation;
 using System;
 using System.Threading.Tasks;
@@ -6,7 +5,6 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CyleRia.Extensions;
 using CyleRia.ViewModels;
-using CyleRia.Views.TabletViews.Filters;
 
 namespace CyleRia.Views.TabletViews.ClassListingViews
 {

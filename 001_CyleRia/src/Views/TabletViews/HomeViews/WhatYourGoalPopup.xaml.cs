@@ -1,9 +1,7 @@
 using CyleRia.ViewModels;
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CyleRia.AppResources;
 using Acr.UserDialogs;
-using CyleRia.Tools;
 
 namespace CyleRia.Views.TabletViews.HomeViews
 {

@@ -4,7 +4,6 @@ using Xamarin.Forms.Xaml;
 
 namespace CyleRia.Views.TabletViews.YogaForBeginnersViews
 {
-    [global::Xamarin.Forms.Xaml.XamlFilePath("Views/TabletViews/YogaForBeginnersViews/BenefitsView.xaml")]
     public partial class BenefitsView : global::Xamarin.Forms.Grid
     {
 

@@ -1,0 +1,9 @@
+// Stand-in for Prism.Unity.Forms 7.2 (not served here): only the members CyleRia calls.
+namespace Prism.Navigation
+{
+    public enum NavigationMode
+    {
+        Back,
+        New
+    }
+}
