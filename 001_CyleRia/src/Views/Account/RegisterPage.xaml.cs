@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using CyleRia.Controls;
 using CyleRia.Convertors;
+using CyleRia.Extensions;
 using CyleRia.Helpers;
 using CyleRia.Validators;
 
@@ -8,6 +9,23 @@ namespace CyleRia.Views.Account
 {
     public partial class RegisterPage : CustomContentPage
     {
+        private Grid rootGrid;
+        private Entry userNameEntry;
+        private Entry displayNameEntry;
+        private Entry emailEntry;
+        private Entry firstNameEntry;
+        private Entry lastNameEntry;
+        private Entry passwordEntry;
+        private Entry passwordConfirmationEntry;
+        private Frame emailFrame;
+        private RoundButton goToLoginButton;
+        private RoundButton registerButton;
+
+        public RegisterPage()
+        {
+            InitializeComponent();
+        }
+
         /// <summary>
         /// Page built in code; rows 0-14 are fixed heights, 15 absorbs slack, 16 holds buttons.
         /// </summary>
@@ -40,7 +58,7 @@ namespace CyleRia.Views.Account
 
             var frameStyle = new Style(typeof(Frame));
             frameStyle.Setters.Add(new Setter { Property = Frame.CornerRadiusProperty, Value = 4f });
-            frameStyle.Setters.Add(new Setter { Property = Layout.PaddingProperty, Value = framePadding });
+            frameStyle.Setters.Add(new Setter { Property = Xamarin.Forms.Layout.PaddingProperty, Value = framePadding });
             frameStyle.Setters.Add(new Setter { Property = Frame.BorderColorProperty, Value = AppResource("GreyColor") });
             frameStyle.Setters.Add(new Setter { Property = Frame.HasShadowProperty, Value = false });
             frameStyle.Setters.Add(new Setter { Property = View.MarginProperty, Value = new Thickness(0, 0, 0, 14) });
@@ -223,6 +241,41 @@ namespace CyleRia.Views.Account
             rootGrid.Children.Add(registerButton);
 
             Content = new ScrollView { Content = rootGrid };
+        }
+
+        private void Handle_SizeChanged(object sender, System.EventArgs e)
+        {
+            // The form keeps its 500 width while the page has room for it and its margins, and
+            // narrows with a smaller page.
+            if (Width > rootGrid.Margin.HorizontalThickness)
+            {
+                rootGrid.WidthRequest = System.Math.Min(500, Width - rootGrid.Margin.HorizontalThickness);
+            }
+        }
+
+        private void EmailTextChanged(object sender, TextChangedEventArgs e)
+        {
+            // A null new text leaves the border at its previous colour, while empty text still
+            // gets validated.
+            if (e.NewTextValue != null)
+            {
+                emailFrame.BorderColor = e.NewTextValue.IsValidEmail() ? Color.Green : Color.Red;
+            }
+        }
+
+        /// <summary>
+        /// Runs from the Register button's tap recognizer, alongside RegisterCommand; unfocusing
+        /// the entries dismisses the on-screen keyboard.
+        /// </summary>
+        private void RegisterTapped(object sender, System.EventArgs e)
+        {
+            userNameEntry.Unfocus();
+            displayNameEntry.Unfocus();
+            emailEntry.Unfocus();
+            firstNameEntry.Unfocus();
+            lastNameEntry.Unfocus();
+            passwordEntry.Unfocus();
+            passwordConfirmationEntry.Unfocus();
         }
     }
 }

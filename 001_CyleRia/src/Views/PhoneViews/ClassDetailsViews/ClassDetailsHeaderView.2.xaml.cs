@@ -6,11 +6,6 @@ namespace CyleRia.Views.PhoneViews.ClassDetailsViews
     [XamlCompilation(XamlCompilationOptions.Compile)]
     public partial class ClassDetailsHeaderView : StackLayout
     {
-        public ClassDetailsHeaderView()
-        {
-            InitializeComponent();
-        }
-
         /// <summary>
         /// Builds one category tag for a ListView-style template. Each item must expose Name and
         /// IsMainCategory. Main categories get a filled dark background, no border and white text.

@@ -11,6 +11,9 @@ namespace CyleRia.Views.PhoneViews.ClassDetailsViews
         public ClassDetailsHeaderView()
         {
             InitializeComponent();
+
+            // The category tags are built by LoadDataTemplate (ClassDetailsHeaderView.2.xaml.cs).
+            categoriesView.ItemTemplate = new DataTemplate(LoadDataTemplate);
         }
 
         private async void ReadMoreClicked(object sender, EventArgs e)

@@ -1,17 +1,9 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
-using CyleRia.Sevices;
-using CyleRia.Dependencies;
 using Xamarin.Essentials;
-using CyleRia.Localization;
-using CyleRia.Models.DBModels;
-using CyleRia.ViewModels.Public;
 using CyleRia.Controls;
-using CyleRia.Dependencies.AppLifeCycleEvents;
 using Acr.UserDialogs;
-using CyleRia.Models.PageParameters;
 using Prism.AppModel;
-using CyleRia.Models.Popup;
 using CyleRia.Extensions;
 
 namespace CyleRia.Views.TabletViews.ClassDetailsViews

@@ -27,6 +27,9 @@ namespace CyleRia.Views.TabletViews.ClassDetailsViews
         public ClassDetailsHeaderView()
         {
             InitializeComponent();
+
+            // The category tags come from CreateCategoryTemplate (ClassDetailsHeaderView.2.xaml.cs).
+            categoriesView.ItemTemplate = CreateCategoryTemplate();
         }
 
         async void ReadMoreClicked(object sender, EventArgs e)
@@ -64,7 +67,7 @@ namespace CyleRia.Views.TabletViews.ClassDetailsViews
             };
             // One-way binding shows the saved notes, but edits reach the view model only through
             // the save command.
-            _notesEditor.SetBinding(Controls.TextEditorControl.EditorTextProperty, "Class.Notes", BindingMode.OneWay, null, null, this.BindingContext);
+            _notesEditor.SetBinding(Controls.TextEditorControl.EditorTextProperty, "Class.Notes", BindingMode.OneWay, null, null);
 
             // The editor goes into column 0, row 11, where the hidden notes label and button sit.
             this.Children.Add(_notesEditor, 0, 1, 11, 12);
