@@ -104,7 +104,7 @@ namespace CyleRia.Droid.Renderers
             var container = (Xamarin.Forms.Application.Current as App)?.Container;
             _connectivityService = container.Resolve<IConnectivityService>();
             _mediaSourceBuilder = container.Resolve<IMediaSourceBuilder>();
-            _prevMediaState = MediaStateEnum.Normal;
+            _prevMediaState = MediaStateEnum.Unknown;
             _mediaServer = container.Resolve<IMediaServer>();
             _castContext = SplashActivity.CastContext;
         }
@@ -413,7 +413,7 @@ namespace CyleRia.Droid.Renderers
 
             // Playback resumes unless the previous state was something other than Normal or
             // Playing. For example, paused before a reconnect means it stays paused.
-            if (_prevMediaState == MediaStateEnum.Normal || _prevMediaState == MediaStateEnum.Playing)
+            if (_prevMediaState == MediaStateEnum.Unknown || _prevMediaState == MediaStateEnum.Playing)
             {
                 await MainThread.InvokeOnMainThreadAsync(() => _currentPlayer.PlayWhenReady = true);
                 MediaState = MediaStateEnum.Playing;

@@ -236,7 +236,7 @@ namespace CyleRia.Droid.Renderers
                     {
                         LogHelper.Debug("VideoPlayer: Seek");
                         var prevMediaState = Element.MediaState;
-                        Element.MediaState = MediaStateEnum.SeekBegin;
+                        Element.MediaState = MediaStateEnum.Seeking;
                         Element.MediaState = prevMediaState;
                     }, timeSpan => timeSpan.TotalMilliseconds < Duration);
 
