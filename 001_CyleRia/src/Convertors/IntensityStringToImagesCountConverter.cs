@@ -33,7 +33,8 @@ namespace CyleRia.Convertors
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {
-            throw new NotImplementedException();
+            // RepeatedImage binds NumberOfImages two-way, so Forms calls this: nothing goes back.
+            return Binding.DoNothing;
         }
     }
 }

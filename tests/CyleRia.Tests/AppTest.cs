@@ -1,0 +1,114 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Acr.UserDialogs;
+using CyleRia.AndroidHost;
+using CyleRia.ApiServer;
+using Microsoft.AspNetCore.Builder;
+using Microsoft.Extensions.DependencyInjection;
+using Xamarin.Forms;
+using Xunit;
+
+namespace CyleRia.Tests
+{
+    /// <summary>
+    /// Starts the app the way the README does: an ApiServer on a free local port, then the phone
+    /// stand-in host with a fresh data folder; the test taps, types and reads through the pages.
+    /// </summary>
+    public abstract class AppTest : IDisposable
+    {
+        protected static readonly TimeSpan Timeout = TimeSpan.FromSeconds(40);
+
+        protected readonly string DataDir = Path.Combine(Path.GetTempPath(), "cyleria-app-" + Guid.NewGuid().ToString("N"));
+        protected readonly WebApplication Server;
+        protected readonly ApiStore Store;
+        protected readonly string ApiUrl;
+        protected PhoneHost Host;
+        protected readonly StringWriter Output = new StringWriter();
+        private readonly string _previousDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
+
+        protected AppTest()
+        {
+            Server = ApiServerHost.Create("http://127.0.0.1:0");
+            Server.StartAsync().GetAwaiter().GetResult();
+            ApiUrl = Server.Urls.First();
+            Store = Server.Services.GetRequiredService<ApiStore>();
+            UserDialogs.ClearEntries();
+        }
+
+        protected void StartApp(bool tablet = false)
+        {
+            Host = PhoneHost.Start(new HostOptions { ApiUrl = ApiUrl, DataDir = DataDir, Tablet = tablet, Output = TextWriter.Synchronized(Output) });
+            Settle();
+        }
+
+        /// <summary>
+        /// Closes the app and starts it again on the same data folder and server.
+        /// </summary>
+        protected void Restart(bool tablet = false)
+        {
+            Host.Dispose();
+            StartApp(tablet);
+        }
+
+        protected void Settle() => Assert.True(Host.WaitIdle(Timeout), "The app did not settle:\n" + Output);
+
+        /// <summary>
+        /// Waits until the page the user sees is bound to TViewModel and returns that view model.
+        /// </summary>
+        protected TViewModel Shown<TViewModel>() where TViewModel : class
+        {
+            Assert.True(Host.WaitUntil(() => Host.CurrentPage?.BindingContext is TViewModel, Timeout),
+                $"{typeof(TViewModel).Name} was not shown; shown: {Host.CurrentPage?.GetType().Name}\n{Output}");
+            Settle();
+            return (TViewModel)Host.Invoke(() => Host.CurrentPage.BindingContext);
+        }
+
+        protected void Tap(string text)
+        {
+            Host.Tap(text);
+            Settle();
+        }
+
+        protected void Type(string field, string text) => Host.Type(field, text);
+
+        protected IReadOnlyList<string> Texts => Host.Texts();
+
+        /// <summary>
+        /// Runs a command of the shown page's view model on the main loop, for list rows the host
+        /// cannot reach.
+        /// </summary>
+        protected void Run(Func<object, System.Windows.Input.ICommand> command, object parameter = null)
+        {
+            Host.Invoke(() => command(Host.CurrentPage.BindingContext).Execute(parameter));
+            Settle();
+        }
+
+        protected IEnumerable<string> Dialogs(string kind) => UserDialogs.Entries.Where(e => e.Kind == kind).Select(e => e.Message);
+
+        /// <summary>
+        /// A user the server knows, registered today (so in the user trial).
+        /// </summary>
+        protected void AddUser(string username, string password)
+        {
+            lock (Store.Lock)
+            {
+                Store.Data.Users.Add(new UserRecord
+                {
+                    Username = username, Password = password, DisplayName = username, Email = username + "@mail.example",
+                    FirstName = "First", LastName = "Last", Registered = DateTime.UtcNow
+                });
+            }
+        }
+
+        public void Dispose()
+        {
+            Host?.Dispose();
+            Server.StopAsync().GetAwaiter().GetResult();
+            ((IDisposable)Server).Dispose();
+            Environment.SetEnvironmentVariable("XDG_DATA_HOME", _previousDataHome);
+            try { Directory.Delete(DataDir, true); } catch (IOException) { }
+        }
+    }
+}
