@@ -65,6 +65,15 @@ namespace CyleRia.Tests
             return (TViewModel)Host.Invoke(() => Host.CurrentPage.BindingContext);
         }
 
+        /// <summary>
+        /// Waits until a text on the shown page contains the given text.
+        /// </summary>
+        protected void Sees(string text)
+        {
+            Assert.True(Host.WaitUntil(() => Host.Texts().Any(t => t.Contains(text)), Timeout),
+                $"\"{text}\" not shown on {Host.CurrentPage?.GetType().Name}: {string.Join(" | ", Host.Texts())}\n{Output}");
+        }
+
         protected void Tap(string text)
         {
             Host.Tap(text);

@@ -9,7 +9,7 @@ namespace CyleRia.Tests
         public void New_device_answers_the_experience_question_and_reaches_home()
         {
             StartApp();
-            Assert.Contains("I have a lot or some experience", Texts);
+            Sees("I have a lot or some experience");
 
             Tap("I have a lot or some experience");
 
