@@ -32,6 +32,7 @@ namespace CyleRia.AndroidHost
         private readonly PhoneConsole _console;
         private readonly VisualTree _tree;
         private readonly List<Exception> _errors = new List<Exception>();
+        private readonly List<string> _alerts = new List<string>();
         private readonly ManualResetEventSlim _exited = new ManualResetEventSlim();
         private readonly Stopwatch _clock = Stopwatch.StartNew();
         private readonly Size _screen;
@@ -76,6 +77,21 @@ namespace CyleRia.AndroidHost
                 lock (_errors)
                 {
                     return _errors.ToArray();
+                }
+            }
+        }
+
+        /// <summary>
+        /// The messages of the page alerts (Page.DisplayAlert) shown so far, oldest first. The
+        /// user closes each at once with its cancel button.
+        /// </summary>
+        public IReadOnlyList<string> Alerts
+        {
+            get
+            {
+                lock (_alerts)
+                {
+                    return _alerts.ToArray();
                 }
             }
         }
@@ -160,6 +176,7 @@ namespace CyleRia.AndroidHost
                 Device.SetIdiom(Options.Tablet ? TargetIdiom.Tablet : TargetIdiom.Phone);
                 DependencyService.RegisterSingleton<ISystemResourcesProvider>(new SystemResourcesProvider());
                 Ticker.SetDefault(null);
+                MessagingCenter.Subscribe<Page, AlertArguments>(this, Page.AlertSignalName, OnPageAlert);
 
                 // MainActivity.OnCreate.
                 AppCenterHelper.SetupAppCenter();
@@ -414,6 +431,7 @@ namespace CyleRia.AndroidHost
             AppDomain.CurrentDomain.UnhandledException -= OnUnhandledException;
             TaskScheduler.UnobservedTaskException -= OnUnobservedTaskException;
 
+            MessagingCenter.Unsubscribe<Page, AlertArguments>(this, Page.AlertSignalName);
             Application.Current = null;
             Ticker.SetDefault(null);
 
@@ -834,10 +852,11 @@ namespace CyleRia.AndroidHost
 
                 if (current is View view)
                 {
-                    var tap = view.GestureRecognizers.OfType<TapGestureRecognizer>().FirstOrDefault(t => t.NumberOfTapsRequired <= 1);
-                    if (tap != null)
+                    // Android's tap handler fires every single-tap recognizer of the view.
+                    var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList();
+                    if (taps.Count > 0)
                     {
-                        return () => tap.SendTapped(view);
+                        return () => taps.ForEach(t => t.SendTapped(view));
                     }
 
                     var click = view.GestureRecognizers.OfType<ClickGestureRecognizer>().FirstOrDefault();
@@ -969,6 +988,21 @@ namespace CyleRia.AndroidHost
                 default:
                     return null;
             }
+        }
+
+        /// <summary>
+        /// The activity's alert dialog for Page.DisplayAlert: shown, then closed with its cancel
+        /// button.
+        /// </summary>
+        private void OnPageAlert(Page sender, AlertArguments arguments)
+        {
+            lock (_alerts)
+            {
+                _alerts.Add(arguments.Message);
+            }
+
+            _console.WriteLine("[alert] " + arguments.Message);
+            arguments.SetResult(false);
         }
 
         private void OnLoopError(Exception exception)

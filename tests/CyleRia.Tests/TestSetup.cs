@@ -20,6 +20,7 @@ namespace CyleRia.Tests
             var runFolder = Path.Combine(Path.GetTempPath(), "cyleria-tests-" + Environment.ProcessId);
             Directory.CreateDirectory(runFolder);
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", runFolder);
+            RuntimeHelpers.RunClassConstructor(typeof(CyleRia.Helpers.LogHelper).TypeHandle);
         }
     }
 }

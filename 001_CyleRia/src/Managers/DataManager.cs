@@ -503,7 +503,8 @@ namespace CyleRia.Managers
         {
             if (forceRefresh || (Settings.TokenExpirationDate < DateTime.UtcNow.AddHours(1) || string.IsNullOrWhiteSpace(Settings.PrivateAccessToken)))
             {
-                if (string.IsNullOrWhiteSpace(Settings.Password))
+                var password = string.IsNullOrWhiteSpace(Password) ? Settings.Password : Password;
+                if (string.IsNullOrWhiteSpace(password))
                 {
                     if (string.IsNullOrEmpty(await Login()))
                     {
@@ -512,7 +513,7 @@ namespace CyleRia.Managers
                 }
                 else
                 {
-                    if (string.IsNullOrEmpty(await Login(Settings.Username, Password, true)))
+                    if (string.IsNullOrEmpty(await Login(Settings.Username, password, true)))
                     {
                         LogHelper.Error(new Exception("Refresh Token - Failed to get new token for user login"), $"Device ID={DeviceInfoHelper.DeviceId}");
                         Xamarin.Forms.Device.BeginInvokeOnMainThread(() =>

@@ -27,6 +27,13 @@ namespace CyleRia.Repositories
                 // options absent from the list stay as they are.
                 foreach (var item in sortOptions)
                 {
+                    // A stored option keeps the user's choice, as filter options keep IsSelected.
+                    var stored = DbInstanse.Find<SortOptionDbModel>(item.SortType);
+                    if (stored != null)
+                    {
+                        item.IsActiveForAllClasses = stored.IsActiveForAllClasses;
+                        item.IsActiveForFavorites = stored.IsActiveForFavorites;
+                    }
                     DbInstanse.Add(item, true);
                 }
             });

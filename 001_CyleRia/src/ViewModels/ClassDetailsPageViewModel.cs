@@ -333,6 +333,7 @@ namespace CyleRia.ViewModels
             // is re-attached here.
             if (!_gotInNavigating)
             {
+                OnUpdatePage += UpdatePage;
                 AttachDownloadingProgress();
             }
 
