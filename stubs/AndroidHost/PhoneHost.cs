@@ -413,7 +413,7 @@ namespace CyleRia.AndroidHost
                             page.SendDisappearing();
                         }
 
-                        if (Connectivity.NetworkAccess != NetworkAccess.Internet)
+                        if (Connectivity.NetworkAccess != NetworkAccess.Internet || !Connectivity.ConnectionProfiles.SequenceEqual(new[] { ConnectionProfile.WiFi }))
                         {
                             Connectivity.SetState(NetworkAccess.Internet, ConnectionProfile.WiFi);
                         }
@@ -852,6 +852,12 @@ namespace CyleRia.AndroidHost
 
                 if (current is View view)
                 {
+                    // The Android head's long-press effect: a click runs its ClickCommand.
+                    if (view.Effects.OfType<CyleRia.Effects.LongPressedEffect>().Any() && CyleRia.Effects.LongPressedEffect.GetClickCommand(view) is System.Windows.Input.ICommand clickCommand)
+                    {
+                        return () => clickCommand.Execute(CyleRia.Effects.LongPressedEffect.GetClickCommandParameter(view));
+                    }
+
                     // Android's tap handler fires every single-tap recognizer of the view.
                     var taps = view.GestureRecognizers.OfType<TapGestureRecognizer>().Where(t => t.NumberOfTapsRequired <= 1).ToList();
                     if (taps.Count > 0)

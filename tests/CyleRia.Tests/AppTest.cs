@@ -105,7 +105,7 @@ namespace CyleRia.Tests
             {
                 Store.Data.Users.Add(new UserRecord
                 {
-                    Username = username, Password = password, DisplayName = username, Email = username + "@mail.example.com",
+                    Username = username, Password = password, DisplayName = username, Email = username + "@mail.example",
                     FirstName = "First", LastName = "Last", Registered = DateTime.UtcNow
                 });
             }

@@ -3,6 +3,7 @@ using Acr.UserDialogs;
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
 using Xamarin.Forms;
@@ -341,7 +342,9 @@ namespace CyleRia.Extensions
                     var name = file.Uri.AbsoluteUri.Substring(file.Uri.AbsoluteUri.LastIndexOf('/') + 1, end - start - 1);
                     var extension = file.Uri.AbsoluteUri.Substring(end + 1);
 
-                    file.Name = $"{name}_{file.Uri.AbsoluteUri.GetHashCode()}.{extension}";
+                    // A hash that is the same in every run (.NET randomizes string.GetHashCode per
+                    // process), so a downloaded file is found again after a restart.
+                    file.Name = $"{name}_{file.Uri.AbsoluteUri.Aggregate(17, (hash, c) => unchecked(hash * 31 + c))}.{extension}";
                 }
             }
 

@@ -174,7 +174,7 @@ namespace CyleRia.Managers
 
                 new FileModel
                 {
-                    Uri = new Uri(classModel.DownloadUrl),
+                    Uri = new Uri(fileUrl),
                 }.DeleteFile();
             }
         }
