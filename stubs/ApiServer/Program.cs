@@ -391,7 +391,8 @@ namespace CyleRia.ApiServer
                 });
             });
 
-            app.MapGet("/api/User", (HttpContext ctx) => Authed(ctx, true, s => Results.Json(new UserApiModel
+            // A device session has no user: null, as the app expects.
+            app.MapGet("/api/User", (HttpContext ctx) => Authed(ctx, false, s => s.User == null ? JsonNull() : Results.Json(new UserApiModel
             {
                 Username = s.User.Username,
                 DisplayName = s.User.DisplayName,
@@ -448,6 +449,7 @@ namespace CyleRia.ApiServer
                 {
                     var offer = body == null ? null : data.SubscriptionOffers.FirstOrDefault(o => o.StoreSubscriptionId == body.StoreSubscriptionId);
                     if (offer == null) return Text(400, "Unknown StoreSubscriptionId");
+                    if (string.IsNullOrEmpty(body.StoreSubscriptionToken)) return Text(400, "A purchase token is required");
                     var now = DateTime.UtcNow;
                     store.Subscriptions[s.User.Username] = new SubscriptionRecord
                     {

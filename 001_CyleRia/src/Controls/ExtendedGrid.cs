@@ -127,10 +127,10 @@ namespace CyleRia.Controls
 
             if (control.ParentWidth > 1)
             {
-                control.Children.Clear();
-                // The rebuild runs after half a second, once the children have already been
-                // removed.
+                // The rebuild runs after half a second; the children are removed then, so items
+                // added meanwhile are not added twice.
                 await Task.Delay(500);
+                control.Children.Clear();
                 control.AddItemsToParent(control.ItemsSource);
             }
         }

@@ -8,11 +8,11 @@ namespace CyleRia.Controls
     public class ProgramDetailsTabsControl : Grid
     {
         /// <summary>
-        /// OneWayToSource pushes the tapped tab out to the view model. Every change restyles the
-        /// tabs through UpdateState.
+        /// TwoWay pushes the tapped tab out to the view model and takes its tab back, so a new tab
+        /// strip shows the current tab. Every change restyles the tabs through UpdateState.
         /// </summary>
         public static readonly BindableProperty SelectedContentTypeProperty = BindableProperty.Create(nameof(SelectedContentType), typeof(ContentEnum),
-            typeof(ProgramDetailsTabsControl), ContentEnum.Details, BindingMode.OneWayToSource, propertyChanged: OnSelectedContentTypeChanged);
+            typeof(ProgramDetailsTabsControl), ContentEnum.Details, BindingMode.TwoWay, propertyChanged: OnSelectedContentTypeChanged);
 
         public ContentEnum SelectedContentType
         {

@@ -25,10 +25,15 @@ namespace CyleRia.Managers
 
         /// <summary>
         /// Returns the state the server reports; Unknown when it could not be read, and the stored
-        /// state is then kept.
+        /// state is then kept. Before the device has an access token the server is not asked.
         /// </summary>
         public async Task<AccessStateEnum> UpdateAccessState()
         {
+            if (string.IsNullOrEmpty(Settings.PrivateAccessToken))
+            {
+                return AccessStateEnum.Unknown;
+            }
+
             var (accessState, daysRemaining) = await _dataManager.GetAccessMode();
             if (accessState != AccessStateEnum.Unknown)
             {

@@ -570,7 +570,7 @@ namespace CyleRia.ViewModels
                 _trackerService.TrackEvent(ConstantHelper.TrackerEvents.AF_PROGRAM_PLAYVIDEO, parameter);
             }
 
-            if (Class.IsAudio)
+            if (Class.IsAudio || Class.MediaType == MediaTypeEnum.AudioWithSlides)
             {
 
                 var parameters = new NavigationParameters

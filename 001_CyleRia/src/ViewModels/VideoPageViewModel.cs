@@ -117,8 +117,7 @@ namespace CyleRia.ViewModels
 
         public override void Initialize(INavigationParameters parameters)
         {
-            // This calls OnNavigatedTo on the base type, not Initialize.
-            base.OnNavigatedTo(parameters);
+            base.Initialize(parameters);
 
             if (parameters.ContainsKey(ConstantHelper.ClassParameter))
             {

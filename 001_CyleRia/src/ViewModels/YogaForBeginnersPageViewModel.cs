@@ -115,7 +115,7 @@ namespace CyleRia.ViewModels
         /// </summary>
         public override async void Initialize(INavigationParameters parameters)
         {
-            base.OnNavigatedTo(parameters);
+            base.Initialize(parameters);
 
             // If GetPrograms throws, HideLoading is never reached and the spinner stays up.
             UserDialogs.Instance.ShowLoading();

@@ -1,6 +1,7 @@
 using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 using CyleRia.Helpers;
+using CyleRia.Prism;
 
 namespace CyleRia.Views.PhoneViews.HomeViews
 {
