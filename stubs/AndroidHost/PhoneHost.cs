@@ -8,6 +8,7 @@ using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using Acr.UserDialogs;
+using CyleRia.Controls.VideoControl;
 using CyleRia.Helpers;
 using Rg.Plugins.Popup.Pages;
 using Rg.Plugins.Popup.Services;
@@ -45,6 +46,8 @@ namespace CyleRia.AndroidHost
         private bool _settleTimerRunning;
         private int _dialogsEchoed;
         private bool _disposed;
+        private bool _asleep;
+        private List<MenuItem> _contextActions = new List<MenuItem>();
 
         private PhoneHost(HostOptions options)
         {
@@ -183,7 +186,14 @@ namespace CyleRia.AndroidHost
                 _app = new App(new PlatformInitializer(_console));
 
                 // Renderers are made for what is added to the shown pages.
-                _app.DescendantAdded += (sender, e) => VisualTree.MarkRendered(e.Element);
+                _app.DescendantAdded += (sender, e) =>
+                {
+                    VisualTree.MarkRendered(e.Element);
+                    if (e.Element is VideoPlayer player)
+                    {
+                        VideoPlayerRenderer.Attach(player, _console);
+                    }
+                };
             });
 
             // FormsAppCompatActivity.OnStart, after OnCreate.
@@ -294,9 +304,113 @@ namespace CyleRia.AndroidHost
         }
 
         /// <summary>
+        /// A long press on what shows the text (or picture): the long-press effect's command of the
+        /// element or its nearest ancestor having one, else the list row's context actions are
+        /// listed, and the next tap may pick one.
+        /// </summary>
+        public void Hold(string text)
+        {
+            Invoke(() => HoldOnLoop(text));
+        }
+
+        /// <summary>
+        /// A finger's scroll to the end of the shown lists: their rows past the screen appear
+        /// (ItemAppearing).
+        /// </summary>
+        public void Scroll()
+        {
+            Invoke(() =>
+            {
+                FlushPendingPrint();
+                _console.WriteLine("> scroll");
+
+                foreach (var cell in _tree.Walk(ShownPage()).OfType<Cell>())
+                {
+                    if (_tree.TryGetRow(cell, out var listView, out _, out _))
+                    {
+                        ((IListViewController)listView).SendCellAppearing(cell);
+                    }
+                }
+            });
+        }
+
+        /// <summary>
+        /// Flips the Switch or CheckBox (or the tapped box drawn as one) that follows the label
+        /// showing the text.
+        /// </summary>
+        public void Toggle(string text)
+        {
+            Invoke(() =>
+            {
+                FlushPendingPrint();
+                _console.WriteLine("> toggle " + text);
+
+                var page = ShownPage();
+                var elements = _tree.Walk(page);
+                var labelIndex = elements.FindIndex(e => e is Label label && string.Equals(NativeSize.LabelText(label)?.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase));
+                var target = labelIndex < 0 ? null : elements.Skip(labelIndex + 1).FirstOrDefault(e => e is Xamarin.Forms.Switch || e is CheckBox || (e is View view && view.GestureRecognizers.OfType<TapGestureRecognizer>().Any()));
+
+                switch (target)
+                {
+                    case Xamarin.Forms.Switch toggle:
+                        toggle.IsToggled = !toggle.IsToggled;
+                        break;
+                    case CheckBox checkBox:
+                        checkBox.IsChecked = !checkBox.IsChecked;
+                        break;
+                    case View box when TapAction(box, new List<string>()) is Action tap:
+                        tap();
+                        break;
+                    default:
+                        throw new InvalidOperationException("No switch after \"" + text + "\" on " + page?.GetType().Name + ".");
+                }
+            });
+        }
+
+        /// <summary>
+        /// The phone's connection: none, or the Internet over Wi-Fi or cellular.
+        /// </summary>
+        public void Network(NetworkAccess access, params ConnectionProfile[] profiles)
+        {
+            Invoke(() =>
+            {
+                FlushPendingPrint();
+                _console.WriteLine("> network " + (access == NetworkAccess.Internet ? string.Join(", ", profiles) : access.ToString()));
+                Connectivity.SetState(access, profiles);
+            });
+        }
+
+        /// <summary>
+        /// The answer the user gives the next confirm dialog.
+        /// </summary>
+        public void Confirm(bool answer)
+        {
+            _console.WriteLine("> confirm " + (answer ? "yes" : "no"));
+            UserDialogs.ConfirmAnswers.Enqueue(answer);
+        }
+
+        /// <summary>
+        /// The video on the shown page plays to its end.
+        /// </summary>
+        public void EndPlayback()
+        {
+            Invoke(() =>
+            {
+                FlushPendingPrint();
+                var player = _tree.Walk(ShownPage()).OfType<VideoPlayer>().FirstOrDefault();
+                if (player == null)
+                {
+                    throw new InvalidOperationException("No video player on " + ShownPage()?.GetType().Name + ".");
+                }
+
+                VideoPlayerRenderer.End(player, _console);
+            });
+        }
+
+        /// <summary>
         /// The hardware back button, as MainActivity.OnBackPressed: App.GoBack() decides; then the
-        /// top popup takes it (closing unless it handles it), else the main page; when nobody
-        /// handles it the activity closes and the app goes to sleep.
+        /// top popup takes it (closing unless it handles it), else the open menu closes, else the
+        /// main page; when nobody handles it the activity closes and the app goes to sleep.
         /// </summary>
         public void Back()
         {
@@ -321,12 +435,19 @@ namespace CyleRia.AndroidHost
                     return;
                 }
 
+                if (_app.MainPage is MasterDetailPage menu && menu.IsPresented && !((IMasterDetailPageController)menu).ShouldShowSplitMode)
+                {
+                    menu.IsPresented = false;
+                    return;
+                }
+
                 if (_app.MainPage != null && _app.MainPage.SendBackButtonPressed())
                 {
                     return;
                 }
 
                 _console.WriteLine("[host] back at the root: the activity closes, the app sleeps");
+                _asleep = true;
                 _app.SendSleep();
             });
         }
@@ -359,6 +480,7 @@ namespace CyleRia.AndroidHost
             {
                 FlushPendingPrint();
                 _console.WriteLine("> sleep");
+                _asleep = true;
                 _app.SendSleep();
             });
         }
@@ -372,6 +494,7 @@ namespace CyleRia.AndroidHost
             {
                 FlushPendingPrint();
                 _console.WriteLine("> resume");
+                _asleep = false;
                 _app.SendResume();
             });
         }
@@ -403,6 +526,13 @@ namespace CyleRia.AndroidHost
                 {
                     Invoke(() =>
                     {
+                        // The activity stops before the process ends: the app goes to sleep (its
+                        // connectivity tracking stops).
+                        if (!_asleep && _app != null)
+                        {
+                            _app.SendSleep();
+                        }
+
                         while (PopupNavigation.Instance.PopupStack.Count > 0)
                         {
                             PopupNavigation.Instance.PopAsync(false);
@@ -773,20 +903,16 @@ namespace CyleRia.AndroidHost
             FlushPendingPrint();
             _console.WriteLine("> tap " + text);
 
+            var contextAction = _contextActions.FirstOrDefault(a => string.Equals(a.Text?.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase));
+            _contextActions = new List<MenuItem>();
+            if (contextAction != null)
+            {
+                ((IMenuItemController)contextAction).Activate();
+                return;
+            }
+
             var page = ShownPage();
-            var elements = _tree.Walk(page);
-            var matches = elements.Where(e => VisualTree.TapTexts(e).Any(t => t == text)).ToList();
-
-            if (matches.Count == 0)
-            {
-                matches = elements.Where(e => VisualTree.TapTexts(e).Any(t => t != null && string.Equals(t.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase))).ToList();
-            }
-
-            if (matches.Count == 0)
-            {
-                throw new InvalidOperationException("Nothing shows \"" + text + "\" on " + page?.GetType().Name + ". Shown: " + string.Join(" | ", _tree.Texts(page)));
-            }
-
+            var matches = Matches(page, text);
             var reasons = new List<string>();
 
             foreach (var match in matches)
@@ -800,6 +926,101 @@ namespace CyleRia.AndroidHost
             }
 
             throw new InvalidOperationException("\"" + text + "\" is shown on " + page?.GetType().Name + " but a tap on it does nothing" + (reasons.Count > 0 ? " (" + string.Join("; ", reasons.Distinct()) + ")" : string.Empty) + ".");
+        }
+
+        /// <summary>
+        /// What shows the text (exactly, else ignoring case and outer blanks), else the pictures
+        /// named so (their file, AutomationId or x:Name).
+        /// </summary>
+        private List<Element> Matches(Page page, string text)
+        {
+            var elements = _tree.Walk(page);
+            var matches = elements.Where(e => VisualTree.TapTexts(e).Any(t => t == text)).ToList();
+
+            if (matches.Count == 0)
+            {
+                matches = elements.Where(e => VisualTree.TapTexts(e).Any(t => t != null && string.Equals(t.Trim(), text.Trim(), StringComparison.OrdinalIgnoreCase))).ToList();
+            }
+
+            if (matches.Count == 0)
+            {
+                matches = elements.Where(e => PictureNames(e).Any(n => string.Equals(n, text.Trim(), StringComparison.OrdinalIgnoreCase))).ToList();
+            }
+
+            if (matches.Count == 0)
+            {
+                throw new InvalidOperationException("Nothing shows \"" + text + "\" on " + page?.GetType().Name + ". Shown: " + string.Join(" | ", _tree.Texts(page)) +
+                    ". Pictures: " + string.Join(" | ", elements.Select(e => PictureNames(e).FirstOrDefault()).Where(n => n != null).Distinct()));
+            }
+
+            return matches;
+        }
+
+        /// <summary>
+        /// The names a picture goes by: its source's file name (with and without its extension),
+        /// its AutomationId and x:Name.
+        /// </summary>
+        private static IEnumerable<string> PictureNames(Element element)
+        {
+            ImageSource source;
+            switch (element)
+            {
+                case Image image:
+                    source = image.Source;
+                    break;
+                case ImageButton imageButton:
+                    source = imageButton.Source;
+                    break;
+                default:
+                    yield break;
+            }
+
+            var file = source is FileImageSource fileSource ? fileSource.File : source is UriImageSource uriSource ? uriSource.Uri?.AbsolutePath : null;
+            if (!string.IsNullOrEmpty(file))
+            {
+                yield return Path.GetFileName(file);
+                yield return Path.GetFileNameWithoutExtension(file);
+            }
+
+            if (!string.IsNullOrEmpty(element.AutomationId))
+            {
+                yield return element.AutomationId;
+            }
+
+            if (!string.IsNullOrEmpty(element.StyleId))
+            {
+                yield return element.StyleId;
+            }
+        }
+
+        private void HoldOnLoop(string text)
+        {
+            FlushPendingPrint();
+            _console.WriteLine("> hold " + text);
+            _contextActions = new List<MenuItem>();
+
+            var page = ShownPage();
+
+            foreach (var match in Matches(page, text))
+            {
+                for (var current = match; current != null && !(current is Page); current = current.Parent)
+                {
+                    if (current is View view && view.Effects.OfType<CyleRia.Effects.LongPressedEffect>().Any() && CyleRia.Effects.LongPressedEffect.GetLongPressCommand(view) is System.Windows.Input.ICommand longPress)
+                    {
+                        longPress.Execute(CyleRia.Effects.LongPressedEffect.GetLongPressCommandParameter(view));
+                        return;
+                    }
+
+                    if (current is Cell cell && cell.ContextActions.Count > 0)
+                    {
+                        _contextActions = cell.ContextActions.ToList();
+                        _console.WriteLine("[host] actions: " + string.Join(" | ", _contextActions.Select(a => a.Text)));
+                        return;
+                    }
+                }
+            }
+
+            throw new InvalidOperationException("\"" + text + "\" is shown on " + page?.GetType().Name + " but a long press on it does nothing.");
         }
 
         /// <summary>
@@ -834,7 +1055,7 @@ namespace CyleRia.AndroidHost
 
             for (var current = element; current != null && !(current is Page); current = current.Parent)
             {
-                if (current is VisualElement visual && !visual.IsEnabled && (current is Button || current is InputView || HasTapGesture(visual)))
+                if (current is VisualElement visual && !visual.IsEnabled && (current is Button || current is ImageButton || current is InputView || HasTapGesture(visual)))
                 {
                     reasons.Add(current.GetType().Name + " disabled");
                     return null;
@@ -845,9 +1066,14 @@ namespace CyleRia.AndroidHost
                     return () => button.SendClicked();
                 }
 
+                if (current is ImageButton imageButton)
+                {
+                    return () => imageButton.SendClicked();
+                }
+
                 if (current is InputView input)
                 {
-                    return () => input.Focus();
+                    return () => SetFocused(input, true);
                 }
 
                 if (current is View view)
@@ -954,7 +1180,7 @@ namespace CyleRia.AndroidHost
                 throw new InvalidOperationException("The field \"" + field + "\" does not take input (disabled or read-only).");
             }
 
-            target.Focus();
+            SetFocused(target, true);
 
             switch (target)
             {
@@ -971,6 +1197,18 @@ namespace CyleRia.AndroidHost
                     target.Text = text;
                     break;
             }
+
+            // The finger moves on: the field loses focus (an Entry completes first, as on Done).
+            (target as Entry)?.SendCompleted();
+            SetFocused(target, false);
+        }
+
+        /// <summary>
+        /// What the Android renderer reports when its native view gains or loses focus.
+        /// </summary>
+        private static void SetFocused(VisualElement element, bool focused)
+        {
+            ((IVisualElementController)element).SetValueFromRenderer(VisualElement.IsFocusedPropertyKey, focused);
         }
 
         /// <summary>

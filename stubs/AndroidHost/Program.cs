@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Threading;
+using Xamarin.Essentials;
 
 namespace CyleRia.AndroidHost
 {
@@ -12,7 +13,8 @@ namespace CyleRia.AndroidHost
             "  --api URL   the ApiServer (default: CYLERIA_API_URL, else " + HostOptions.DefaultApiUrl + ")\n" +
             "  --data DIR  the app's data folder (default ./cyleria-data)\n" +
             "  --tablet    a 1024x768 tablet instead of a 360x640 phone\n" +
-            "commands on stdin: tap TEXT | type FIELD TEXT (quote a FIELD with blanks) | back | menu | texts | sleep | resume | quit";
+            "commands on stdin: tap TEXT (or a picture's name) | hold TEXT | type FIELD TEXT (quote a FIELD with blanks) | toggle TEXT | scroll |\n" +
+            "  back | menu | texts | network off|wifi|cellular | confirm yes|no | player end | sleep | resume | quit";
 
         public static int Main(string[] args)
         {
@@ -86,6 +88,30 @@ namespace CyleRia.AndroidHost
                         case "type":
                             var (field, text) = SplitField(rest);
                             host.Type(field, text);
+                            break;
+                        case "hold":
+                            host.Hold(Unquote(rest));
+                            break;
+                        case "toggle":
+                            host.Toggle(Unquote(rest));
+                            break;
+                        case "scroll":
+                            host.Scroll();
+                            break;
+                        case "network" when rest == "off":
+                            host.Network(NetworkAccess.None);
+                            break;
+                        case "network" when rest == "wifi":
+                            host.Network(NetworkAccess.Internet, ConnectionProfile.WiFi);
+                            break;
+                        case "network" when rest == "cellular":
+                            host.Network(NetworkAccess.Internet, ConnectionProfile.Cellular);
+                            break;
+                        case "confirm" when rest == "yes" || rest == "no":
+                            host.Confirm(rest == "yes");
+                            break;
+                        case "player" when rest == "end":
+                            host.EndPlayback();
                             break;
                         case "back":
                             host.Back();
