@@ -36,11 +36,6 @@ namespace Acr.UserDialogs
             }
         }
 
-        /// <summary>
-        /// True between ShowLoading and HideLoading.
-        /// </summary>
-        public static bool IsLoading { get; private set; }
-
         public static void ClearEntries()
         {
             lock (_entries)
@@ -74,13 +69,11 @@ namespace Acr.UserDialogs
 
         public void ShowLoading(string title = null)
         {
-            IsLoading = true;
             Record(new DialogEntry("loading", title));
         }
 
         public void HideLoading()
         {
-            IsLoading = false;
             Record(new DialogEntry("hide-loading", null));
         }
 

@@ -10,14 +10,11 @@ namespace Microsoft.AppCenter.Crashes
     public delegate void FailedToSendErrorReportEventHandler(object sender, FailedToSendErrorReportEventArgs e);
 
     /// <summary>
-    /// Records and prints each handled error; no report is sent, so FailedToSendErrorReport is
-    /// never raised and GetErrorAttachments is only kept.
+    /// Prints each handled error; no report is sent, so FailedToSendErrorReport is never raised
+    /// and GetErrorAttachments is only kept.
     /// </summary>
     public static class Crashes
     {
-        private static readonly List<KeyValuePair<Exception, IDictionary<string, string>>> _errors =
-            new List<KeyValuePair<Exception, IDictionary<string, string>>>();
-
         public static GetErrorAttachmentsCallback GetErrorAttachments { get; set; }
 
         public static event FailedToSendErrorReportEventHandler FailedToSendErrorReport
@@ -26,28 +23,9 @@ namespace Microsoft.AppCenter.Crashes
             remove { }
         }
 
-        /// <summary>
-        /// A snapshot of the tracked errors (exception, a copy of the properties), oldest first.
-        /// </summary>
-        public static IReadOnlyList<KeyValuePair<Exception, IDictionary<string, string>>> TrackedErrors
-        {
-            get
-            {
-                lock (_errors)
-                {
-                    return _errors.ToArray();
-                }
-            }
-        }
-
         public static void TrackError(Exception exception, IDictionary<string, string> properties = null)
         {
-            var copy = properties == null ? new Dictionary<string, string>() : new Dictionary<string, string>(properties);
-            lock (_errors)
-            {
-                _errors.Add(new KeyValuePair<Exception, IDictionary<string, string>>(exception, copy));
-            }
-
+            var copy = properties ?? new Dictionary<string, string>();
             Console.Out.WriteLine($"[crashes] {exception?.GetType().Name}: {exception?.Message}" + (copy.Count == 0 ? string.Empty : " {" + string.Join(", ", copy.Select(pair => pair.Key + "=" + pair.Value)) + "}"));
         }
     }
@@ -60,29 +38,19 @@ namespace Microsoft.AppCenter.Crashes
     {
     }
 
+    /// <summary>
+    /// A file sent with a report; no report is sent, so the content is not kept.
+    /// </summary>
     public class ErrorAttachmentLog
     {
-        private ErrorAttachmentLog(byte[] data, string fileName, string contentType)
-        {
-            Data = data;
-            FileName = fileName;
-            ContentType = contentType;
-        }
-
-        public byte[] Data { get; }
-
-        public string FileName { get; }
-
-        public string ContentType { get; }
-
         public static ErrorAttachmentLog AttachmentWithBinary(byte[] bytes, string filename, string contentType)
         {
-            return new ErrorAttachmentLog(bytes, filename, contentType);
+            return new ErrorAttachmentLog();
         }
 
         public static ErrorAttachmentLog AttachmentWithText(string text, string filename)
         {
-            return new ErrorAttachmentLog(System.Text.Encoding.UTF8.GetBytes(text ?? string.Empty), filename, "text/plain");
+            return new ErrorAttachmentLog();
         }
     }
 }

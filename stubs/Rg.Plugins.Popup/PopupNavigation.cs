@@ -19,16 +19,6 @@ namespace Rg.Plugins.Popup.Services
         public static PopupNavigation Instance { get; } = new PopupNavigation();
 
         /// <summary>
-        /// Raised on the main thread after a popup was pushed and its Appearing raised.
-        /// </summary>
-        public event EventHandler<PopupPage> Pushed;
-
-        /// <summary>
-        /// Raised on the main thread after a popup was removed and its Disappearing raised.
-        /// </summary>
-        public event EventHandler<PopupPage> Popped;
-
-        /// <summary>
         /// A snapshot, the bottom popup first and the shown one last.
         /// </summary>
         public IReadOnlyList<PopupPage> PopupStack
@@ -67,7 +57,6 @@ namespace Rg.Plugins.Popup.Services
 
                 page.Parent = Application.Current?.MainPage;
                 page.SendAppearing();
-                Pushed?.Invoke(this, page);
             });
         }
 
@@ -92,7 +81,6 @@ namespace Rg.Plugins.Popup.Services
 
                 page.SendDisappearing();
                 page.Parent = null;
-                Popped?.Invoke(this, page);
             });
         }
 

@@ -25,7 +25,7 @@ namespace CyleRia.Tests
         protected readonly ApiStore Store;
         protected readonly string ApiUrl;
         protected PhoneHost Host;
-        protected readonly StringWriter Output = new StringWriter();
+        protected readonly StringWriter Output = new SharedWriter();
         private readonly string _previousDataHome = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
 
         protected AppTest()
@@ -39,7 +39,12 @@ namespace CyleRia.Tests
 
         protected void StartApp(bool tablet = false)
         {
-            Host = PhoneHost.Start(new HostOptions { ApiUrl = ApiUrl, DataDir = DataDir, Tablet = tablet, Output = TextWriter.Synchronized(Output) });
+            if (Host != null)
+            {
+                NoErrors();
+            }
+
+            Host = PhoneHost.Start(new HostOptions { ApiUrl = ApiUrl, DataDir = DataDir, Tablet = tablet, Output = Output });
             Settle();
         }
 
@@ -52,7 +57,19 @@ namespace CyleRia.Tests
             StartApp(tablet);
         }
 
-        protected void Settle() => Assert.True(Host.WaitIdle(Timeout), "The app did not settle:\n" + Output);
+        protected void Settle()
+        {
+            Assert.True(Host.WaitIdle(Timeout), "The app did not settle:\n" + Output);
+            NoErrors();
+        }
+
+        /// <summary>
+        /// Fails the test when an exception reached the app's main loop (the phone would only log it).
+        /// </summary>
+        private void NoErrors()
+        {
+            Assert.True(Host.Errors.Count == 0, "The app threw:\n" + string.Join("\n", Host.Errors) + "\n" + Output);
+        }
 
         /// <summary>
         /// Waits until the page the user sees is bound to TViewModel and returns that view model.
@@ -111,13 +128,45 @@ namespace CyleRia.Tests
             }
         }
 
+        /// <summary>
+        /// The host's threads write it while the test reads it.
+        /// </summary>
+        private sealed class SharedWriter : StringWriter
+        {
+            public override void Write(char value)
+            {
+                lock (this) base.Write(value);
+            }
+
+            public override void Write(string value)
+            {
+                lock (this) base.Write(value);
+            }
+
+            public override void Write(char[] buffer, int index, int count)
+            {
+                lock (this) base.Write(buffer, index, count);
+            }
+
+            public override string ToString()
+            {
+                lock (this) return base.ToString();
+            }
+        }
+
         public void Dispose()
         {
+            // The user leaves a settled app: no request of this app's is cut off by the server's stop.
+            Host?.WaitIdle(Timeout);
             Host?.Dispose();
             Server.StopAsync().GetAwaiter().GetResult();
             ((IDisposable)Server).Dispose();
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", _previousDataHome);
             try { Directory.Delete(DataDir, true); } catch (IOException) { }
+            if (Host != null)
+            {
+                NoErrors();
+            }
         }
     }
 }

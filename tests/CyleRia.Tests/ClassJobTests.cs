@@ -70,7 +70,7 @@ namespace CyleRia.Tests
 
         private ClassDetailsPageViewModel OpenClass(AllClassesPageViewModel vm, string name)
         {
-            Run(v => ((AllClassesPageViewModel)v).ItemSelectedCommand, Row(vm, name));
+            Tap(name);
             var details = Shown<ClassDetailsPageViewModel>();
             Sees(name);
             return details;
@@ -113,11 +113,14 @@ namespace CyleRia.Tests
             Sees("Classes (42)");
             Assert.Equal(20, Names(vm).Count);
             Assert.Equal("Power Sweat Intervals", Names(vm)[0]);
-            Run(v => ((AllClassesPageViewModel)v).LoadMoreClassesCommand);
+            Host.Scroll();
             Assert.True(Host.WaitUntil(() => vm.YogaClasses.Count == 40, Timeout));
-            Run(v => ((AllClassesPageViewModel)v).LoadMoreClassesCommand);
+            Settle();
+            Host.Scroll();
             Assert.True(Host.WaitUntil(() => vm.YogaClasses.Count == 42, Timeout));
-            Run(v => ((AllClassesPageViewModel)v).LoadMoreClassesCommand);
+            Settle();
+            Host.Scroll();
+            Settle();
             Assert.Equal(42, Names(vm).Distinct().Count());
         }
 
@@ -144,12 +147,12 @@ namespace CyleRia.Tests
         {
             StartAsDevice();
             var vm = OpenAllClasses();
-            Host.Invoke(() => Connectivity.SetState(NetworkAccess.None));
+            Host.Network(NetworkAccess.None);
             Settle();
 
-            Run(v => ((AllClassesPageViewModel)v).ItemSelectedCommand, Row(vm, "Core Fire"));
+            Tap("Core Fire");
 
-            Assert.IsType<AllClassesPageViewModel>(Shown<AllClassesPageViewModel>());
+            Assert.Same(vm, Host.Invoke(() => Host.CurrentPage.BindingContext));
         }
 
         // ---- J8 filter ----
@@ -273,7 +276,7 @@ namespace CyleRia.Tests
         {
             StartAsDevice();
             var vm = OpenAllClasses();
-            Host.Invoke(() => Connectivity.SetState(NetworkAccess.None));
+            Host.Network(NetworkAccess.None);
             Tap("Sorting");
             Sees("Title A-Z");
 
@@ -302,7 +305,7 @@ namespace CyleRia.Tests
             Console.SetOut(shared);
             try
             {
-                Run(v => ((ClassDetailsPageViewModel)v).ShareCommand);
+                Tap("ic_share");
             }
             finally
             {
@@ -310,7 +313,7 @@ namespace CyleRia.Tests
             }
             Assert.Contains("[share] https://www.classes.example/class/108", shared.ToString());
 
-            Run(v => ((ClassDetailsPageViewModel)v).RecomendationCommand, 101);
+            Tap("101-thumb");
             var related = Shown<ClassDetailsPageViewModel>();
             Sees("A steady flow to wake the whole body.");
             Assert.Equal(101, Host.Invoke(() => related.Class.Id));
@@ -331,8 +334,8 @@ namespace CyleRia.Tests
             var favorites = OpenFromMenu<FavoritesPageViewModel>("My Favorites");
             Assert.Equal(new[] { "Core Fire" }, Names(favorites));
 
-            Run(v => ((FavoritesPageViewModel)v).EnableEditModeCommand);
-            Run(v => ((FavoritesPageViewModel)v).ItemSelectedCommand, Row(favorites, "Core Fire"));
+            Host.Hold("Core Fire");
+            Tap("Core Fire");
             Tap("Remove from Favorites");
 
             Assert.True(Host.WaitUntil(() => favorites.YogaClasses.Count == 0, Timeout));
@@ -367,7 +370,7 @@ namespace CyleRia.Tests
             }
             var favorites = OpenFromMenu<FavoritesPageViewModel>("My Favorites");
             var row = Row(favorites, "Core Fire");
-            Host.Invoke(() => Connectivity.SetState(NetworkAccess.None));
+            Host.Network(NetworkAccess.None);
             Settle();
 
             Run(v => swipeDelete ? ((FavoritesPageViewModel)v).RemoveItemFromFavoriteCommand : ((FavoritesPageViewModel)v).EnableEditModeCommand, row);

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using CyleRia.ApiServer;
 using CyleRia.Helpers;
 using CyleRia.Models.Views;
@@ -95,7 +96,10 @@ namespace CyleRia.Tests
             Settle();
         }
 
-        private static bool IsFile(Image image, string file) => image.Source is FileImageSource f && f.File == file;
+        /// <summary>
+        /// The "Navigated to" page views tracked for the page.
+        /// </summary>
+        private int PageViews(string viewModel) => _console.ToString().Split('\n').Count(l => l.StartsWith("[analytics] Navigated to: " + viewModel + " "));
 
         private int ClassesWhere(Func<ClassRecord, bool> predicate)
         {
@@ -195,12 +199,12 @@ namespace CyleRia.Tests
             Tap("WHAT’S YOUR GOAL TODAY?");
             Shown<GoalPageViewModel>();
 
-            Connectivity.SetState(NetworkAccess.None);
+            Host.Network(NetworkAccess.None);
             Settle();
             Tap("LOSE WEIGHT");
             Assert.IsType<GoalPageViewModel>(Host.Invoke(() => Host.CurrentPage.BindingContext));
 
-            Connectivity.SetState(NetworkAccess.Internet, ConnectionProfile.WiFi);
+            Host.Network(NetworkAccess.Internet, ConnectionProfile.WiFi);
             Settle();
             Tap("LOSE WEIGHT");
 
@@ -222,7 +226,15 @@ namespace CyleRia.Tests
                 Sees(title);
             }
 
+            // The program grid rebuilds half a second after it gets its width: each program stays listed once.
+            Thread.Sleep(600);
+            Settle();
+            foreach (var title in ProgramTitles(ConstantHelper.BeginnersProgramsId))
+            {
+                Assert.Single(Texts, t => t == title);
+            }
             Assert.DoesNotContain(ProgramTitles(167)[0], Texts);
+            Assert.Equal(1, PageViews("YogaForBeginnersPageViewModel"));
 
             Tap("VIEW BEGINNER YOGA CLASSES");
 
@@ -237,10 +249,11 @@ namespace CyleRia.Tests
             Tap("YOGA FOR BEGINNERS");
             Shown<YogaForBeginnersPageViewModel>();
 
-            TapPicture((image, item) => IsFile(image, "ic_play"));
+            Tap("ic_play");
 
             var video = Shown<VideoPageViewModel>();
             Assert.Equal(ApiUrl.TrimEnd('/') + "/media/video/styles-of-yoga.mp4", video.Url);
+            Assert.Equal(1, PageViews("VideoPageViewModel"));
         }
 
         // ---- J21 Programs by category, J22 program details ----
@@ -281,9 +294,16 @@ namespace CyleRia.Tests
 
             Tap("Classes");
             Sees("First Steps on the Mat");
+            Tap("First Steps on the Mat");
+            Shown<ClassDetailsPageViewModel>();
+            Host.Back();
+            Shown<ProgramDetailsPageViewModel>();
 
             Tap("Guide");
             Assert.True(Host.WaitUntil(() => Host.Elements().Any(e => e is Controls.PdfControl), Timeout));
+            Tap("Details");
+            Sees("Who is this for?");
+            Assert.DoesNotContain(Host.Elements(), e => e is Controls.PdfControl);
         }
 
         [Fact]

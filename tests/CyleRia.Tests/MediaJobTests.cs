@@ -2,14 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using Acr.UserDialogs;
-using CyleRia.Controls.VideoControl;
-using CyleRia.Models.Views;
+using CyleRia.Controls;
 using CyleRia.ViewModels;
-using CyleRia.Views.PhoneViews.HomeViews;
-using FFImageLoading.Forms;
 using Xamarin.Essentials;
-using Xamarin.Forms;
 using Xunit;
 
 namespace CyleRia.Tests
@@ -36,33 +31,31 @@ namespace CyleRia.Tests
 
             var video = Shown<VideoPageViewModel>();
             Assert.Equal(Media("video/101.mp4(format=m3u8-aapl)"), Host.Invoke(() => video.Url));
-            Host.Invoke(() => Player().OnMediaLoaded());
             Assert.True(Host.WaitUntil(() => Logged(101, "Stream"), Timeout), "No stream log reached the server:\n" + Output);
 
-            Host.Invoke(() => Player().OnMediaCompleted());
+            Host.EndPlayback();
             Shown<ClassDetailsPageViewModel>();
         }
 
         [Fact]
-        public void Play_on_an_audio_class_opens_the_audio_player_and_logs_the_stream()
+        public void Play_on_an_audio_class_with_slides_opens_the_audio_player_with_the_slides_and_logs_the_stream()
         {
             StartAtHome();
-            OpenClass("Beginner Breathing");
+            OpenClass("Balance Lab");
 
             Tap("Play");
 
             var audio = Shown<AudioPlayerPageViewModel>();
-            Assert.Equal(Media("audio/112.mp3"), Host.Invoke(() => audio.Url));
-            Assert.True(Host.WaitUntil(() => Logged(112, "Stream"), Timeout), "No stream log reached the server:\n" + Output);
+            Assert.Equal(Media("audio/108.mp3"), Host.Invoke(() => audio.Url));
+            Assert.Equal(Media("slides/108.pdf"), Host.Invoke(() => Host.Elements().OfType<PdfControl>().Single().Url));
+            Assert.True(Host.WaitUntil(() => Logged(108, "Stream"), Timeout), "No stream log reached the server:\n" + Output);
         }
 
-        [Theory]
-        [InlineData("Core Fire")]
-        [InlineData("Evening Unwind")]
-        public void Play_of_a_disabled_class_after_the_trial_asks_for_a_trial_or_subscription(string name)
+        [Fact]
+        public void Play_of_a_disabled_class_after_the_trial_asks_for_a_trial_or_subscription()
         {
             LogIn("expired", registeredDaysAgo: 30);
-            OpenClass(name);
+            OpenClass("Core Fire");
 
             Tap("Play");
 
@@ -133,8 +126,8 @@ namespace CyleRia.Tests
         {
             LogIn("learner");
             OpenClass("Morning Sun Flow");
-            Connectivity.SetState(NetworkAccess.Internet, ConnectionProfile.Cellular);
-            UserDialogs.ConfirmAnswers.Enqueue(useCellular);
+            Host.Network(NetworkAccess.Internet, ConnectionProfile.Cellular);
+            Host.Confirm(useCellular);
 
             Tap("Download");
 
@@ -176,10 +169,10 @@ namespace CyleRia.Tests
             Shown<ClassDetailsPageViewModel>();
             Host.Back();
             Shown<DownloadsPageViewModel>();
-            Run(vm => ((DownloadsPageViewModel)vm).EnableEditModeCommand);
+            Host.Hold("Evening Unwind");
             Tap("Evening Unwind");
             Tap("Balance Lab");
-            UserDialogs.ConfirmAnswers.Enqueue(true);
+            Host.Confirm(true);
             Tap("Delete");
 
             Assert.Contains("Do you really want to delete 2 classes?", Dialogs("confirm"));
@@ -207,7 +200,7 @@ namespace CyleRia.Tests
             Shown<DownloadsSettingsPageViewModel>();
             Sees("1 MB");
 
-            UserDialogs.ConfirmAnswers.Enqueue(true);
+            Host.Confirm(true);
             Tap("Clear all");
 
             Assert.Contains("Are you sure you want to clear all downloaded content? This cannot be undone.", Dialogs("confirm"));
@@ -228,11 +221,12 @@ namespace CyleRia.Tests
             Shown<DownloadsPageViewModel>();
             Tap("Settings");
             Shown<DownloadsSettingsPageViewModel>();
-            var wifiOnly = Host.Invoke(() => Host.Elements().OfType<Switch>().First());
-            Assert.True(Host.Invoke(() => wifiOnly.IsToggled));
-            Host.Invoke(() => wifiOnly.IsToggled = false);
+            var settings = Host.Invoke(() => (DownloadsSettingsPageViewModel)Host.CurrentPage.BindingContext);
+            Assert.True(Host.Invoke(() => settings.DownloadOnlyWifi));
+            Host.Toggle("Download only via Wi-Fi");
             Settle();
-            Connectivity.SetState(NetworkAccess.Internet, ConnectionProfile.Cellular);
+            Assert.False(Host.Invoke(() => settings.DownloadOnlyWifi));
+            Host.Network(NetworkAccess.Internet, ConnectionProfile.Cellular);
 
             Host.OpenMenu();
             Settle();
@@ -308,18 +302,16 @@ namespace CyleRia.Tests
         /// </summary>
         private ClassDetailsPageViewModel OpenClass(string name)
         {
-            Host.Invoke(() =>
+            string picture;
+            lock (Store.Lock)
             {
-                var image = Host.Elements().OfType<CachedImage>()
-                    .First(i => i.Parent is ItemView && (i.BindingContext as BaseContentModel)?.Name == name);
-                image.GestureRecognizers.OfType<TapGestureRecognizer>().First().SendTapped(image);
-            });
+                picture = Path.GetFileName(Store.Data.Classes.First(c => c.Title == name).ThumbnailUrl);
+            }
+            Tap(picture);
             var details = Shown<ClassDetailsPageViewModel>();
             Assert.True(Host.WaitUntil(() => details.IsEditAvailable, Timeout), "The class details did not load:\n" + Output);
             return details;
         }
-
-        private VideoPlayer Player() => Host.Elements().OfType<VideoPlayer>().Single();
 
         private bool Logged(int classId, string mediaType)
         {

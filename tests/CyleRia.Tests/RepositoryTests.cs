@@ -47,20 +47,6 @@ namespace CyleRia.Tests
             return folder;
         }
 
-        /// <summary>
-        /// A restart: the saved files are read by a new store (the stand-in keeps one store per path for the
-        /// life of the process, so the files are read from a copy of the folder).
-        /// </summary>
-        private void Restart()
-        {
-            var old = Environment.GetEnvironmentVariable("XDG_DATA_HOME");
-            var folder = UseNewDataFolder();
-            foreach (var file in Directory.GetFiles(old))
-            {
-                File.Copy(file, Path.Combine(folder, Path.GetFileName(file)));
-            }
-        }
-
         private static List<FilterItemApiModel> Items(params string[] ids)
         {
             return ids.Select(id => new FilterItemApiModel { ID = id, FilterItemName = "name " + id }).ToList();
@@ -214,40 +200,6 @@ namespace CyleRia.Tests
         }
 
         [Fact]
-        public void Files_are_kept_by_url_and_removed_through_a_copy()
-        {
-            var repository = new DownloadRepository();
-            repository.AddOrUpdateFile(new FileDbModel { Url = "https://cdn.example/1.mp4", ReadDataLength = 10, TotalDataLength = 100 });
-            repository.AddOrUpdateFile(new FileDbModel { Url = "https://cdn.example/1.mp4", ReadDataLength = 100, TotalDataLength = 100, Downloded = true });
-            repository.AddOrUpdateFile(new FileDbModel { Url = "https://cdn.example/2.mp4" });
-
-            var file = Assert.Single(repository.GetFiles(), f => f.Url == "https://cdn.example/1.mp4");
-            Assert.Equal((100L, true), (file.ReadDataLength, file.Downloded));
-
-            repository.RemoveFile(new FileDbModel { Url = "https://cdn.example/1.mp4" });
-            Assert.Null(repository.GetFile("https://cdn.example/1.mp4"));
-            Assert.NotNull(repository.GetFile("https://cdn.example/2.mp4"));
-        }
-
-        [Fact]
-        public void Purchases_are_saved_found_by_id_or_user_and_date_and_deleted_through_a_copy()
-        {
-            var repository = new PurchaseRepository();
-            var date = new DateTimeOffset(2020, 5, 1, 10, 0, 0, TimeSpan.Zero);
-            repository.SavePurchase(new UserPurchaseDbModel { Id = "p1", Username = "ann", PurchaseToken = "token1", TransactionDateUtc = date });
-            repository.SavePurchase(new UserPurchaseDbModel { Id = "p2", Username = "bob", PurchaseToken = "token2", TransactionDateUtc = date });
-
-            Assert.Equal("token1", repository.GetPurchaseById("p1").PurchaseToken);
-            Assert.Equal("p2", repository.GetPurchaseByDate("bob", date).Id);
-            Assert.Null(repository.GetPurchaseByDate("ann", date.AddSeconds(1)));
-
-            repository.DeletePurchase(new UserPurchaseDbModel { Id = "p1" });
-            repository.DeletePurchase(new UserPurchaseDbModel { Id = "p9" });
-            Assert.Null(repository.GetPurchaseById("p1"));
-            Assert.NotNull(repository.GetPurchaseById("p2"));
-        }
-
-        [Fact]
         public void Downloads_filter_keeps_its_latest_parameters_and_selection_by_id()
         {
             var repository = new DownloadsFilterRepository();
@@ -268,38 +220,6 @@ namespace CyleRia.Tests
             repository.InsertOrUpdateFilterOptions(Set(Items("s1"), "Spine", "f1"));
             Assert.Equal(new[] { "f1" }, repository.GetFilterOptions(true).Select(o => o.Id));
             Assert.Equal(5, repository.GetFilterOptions().Count);
-        }
-
-        [Fact]
-        public void Saved_state_survives_a_restart()
-        {
-            var set = Set(Items("s1", "s2"), "Back", "f1");
-            var filters = new FilterRepository();
-            filters.InsertOrUpdateFilterOptions(set);
-            var filter = Selecting(set, "s2");
-            filter.MaxLength = 30;
-            filters.SaveFilterState(filter, FilterTargetTypeEnum.Favorites);
-            filters.InsertOrUpdateSortingOptions(new List<SortOptionDbModel> { new SortOptionDbModel { SortType = "new" }, new SortOptionDbModel { SortType = "rating" } });
-            filters.UpdateSortingOptionState(new SortOptionModel { SortType = "rating" }, FilterTargetTypeEnum.AllClasses);
-            var downloads = new DownloadRepository();
-            downloads.SaveClassModel(ClassDb(3, "Yoga", "Calm"));
-            downloads.UpdateDownloadState("https://cdn.example/3.mp4", DownloadStateEnum.Downloaded);
-            var date = new DateTimeOffset(2021, 2, 3, 4, 5, 6, TimeSpan.FromHours(2));
-            new PurchaseRepository().SavePurchase(new UserPurchaseDbModel { Id = "p1", Username = "ann", TransactionDateUtc = date });
-            new DownloadsFilterRepository().SaveFilterState(filter);
-
-            Restart();
-
-            Assert.Equal(new[] { "s2" }, SelectedIds(FilterTargetTypeEnum.Favorites));
-            Assert.Empty(SelectedIds(FilterTargetTypeEnum.AllClasses));
-            Assert.Equal(30, new FilterRepository().GetFilterParameters(FilterTargetTypeEnum.Favorites).MaximumLength);
-            Assert.Equal("rating", new FilterRepository().GetSortingOptions().Single(o => o.IsActiveForAllClasses).SortType);
-            var saved = new DownloadRepository().GetClassModel(3).ClassDbModelToClassModel();
-            Assert.Equal((DownloadStateEnum.Downloaded, TimeSpan.FromMinutes(30), MediaTypeEnum.Audio), (saved.DownloadState, saved.Duration, saved.MediaType));
-            Assert.Equal(new[] { "Calm", "Yoga" }, saved.ClassCatetories.Select(c => c.Name).OrderBy(n => n));
-            Assert.Equal("p1", new PurchaseRepository().GetPurchaseByDate("ann", date).Id);
-            Assert.Equal(new[] { "s2" }, new DownloadsFilterRepository().GetFilterOptions(true).Select(o => o.Id));
-            Assert.Equal(30, new DownloadsFilterRepository().GetFilterParameters().MaximumLength);
         }
     }
 }

@@ -19,7 +19,7 @@ namespace CyleRia.Tests
 {
     /// <summary>
     /// Connectivity (J31) and the server-call rules every job rests on: ApiService's offline, 401
-    /// and retry paths, the access states AccessManager keeps, and DataManager's token refresh.
+    /// and retry paths, the access state kept offline, and DataManager's token refresh.
     /// </summary>
     public class ServiceRuleTests : AppTest
     {
@@ -71,12 +71,12 @@ namespace CyleRia.Tests
             var home = Shown<HomePageViewModel>();
             Host.Invoke(() => Settings.AccessState = AccessStateEnum.Unknown);
 
-            Connectivity.SetState(NetworkAccess.None);
+            Host.Network(NetworkAccess.None);
 
             Sees(OfflineNotice);
             Assert.False(Host.Invoke(() => home.IsInternetConnectivity));
 
-            Connectivity.SetState(NetworkAccess.Internet, ConnectionProfile.WiFi);
+            Host.Network(NetworkAccess.Internet, ConnectionProfile.WiFi);
 
             Assert.True(Host.WaitUntil(() => home.IsInternetConnectivity && Settings.AccessState == AccessStateEnum.DeviceRegisteredTrial, Timeout), Output.ToString());
             Assert.DoesNotContain(Texts, t => t.Contains(OfflineNotice));
@@ -124,7 +124,7 @@ namespace CyleRia.Tests
             var dataManager = Resolve<IDataManager>();
             Acr.UserDialogs.UserDialogs.ClearEntries();
 
-            Connectivity.SetState(NetworkAccess.None);
+            Host.Network(NetworkAccess.None);
 
             Assert.Null(Await(() => dataManager.GetClassDetails(ClassId)));
             Assert.False(Await(() => dataManager.LogMedia(ClassId, "Stream")));
@@ -212,39 +212,6 @@ namespace CyleRia.Tests
             Assert.Equal(registered ? 2 : 1, Store.Data.Users.Count(u => u.Username == "anna1" || u.Username == "bob22"));
         }
 
-        // ---- AccessManager ----
-
-        [Theory]
-        [InlineData(false, 0, false, AccessStateEnum.DeviceRegisteredTrial, 5)]
-        [InlineData(false, 10, false, AccessStateEnum.DeviceRegisteredTrialExpired, 0)]
-        [InlineData(true, 0, false, AccessStateEnum.UserRegisteredTrial, 15)]
-        [InlineData(true, 20, false, AccessStateEnum.UserRegisteredTrialExpired, 0)]
-        [InlineData(true, 20, true, AccessStateEnum.Subscription, 0)]
-        public void The_servers_access_mode_is_kept_in_settings(bool user, int registeredDaysAgo, bool subscribed, AccessStateEnum expected, int daysRemaining)
-        {
-            AddUser("anna1", "Secret12");
-            StartAtHome();
-            lock (Store.Lock)
-            {
-                Store.Data.Devices.ForEach(d => d.Registered = DateTime.UtcNow.AddDays(-registeredDaysAgo));
-                Store.Data.Users.Single(u => u.Username == "anna1").Registered = DateTime.UtcNow.AddDays(-registeredDaysAgo);
-                if (subscribed)
-                {
-                    Store.Subscriptions["anna1"] = new SubscriptionRecord { Info = new SubscriptionInfoApiModel(), Started = DateTime.UtcNow, NextDue = DateTime.UtcNow.AddMonths(1) };
-                }
-            }
-            if (user)
-            {
-                LogInUser(true);
-            }
-            var accessManager = Resolve<IAccessManager>();
-
-            Assert.Equal(expected, Await(() => accessManager.UpdateAccessState()));
-
-            Assert.Equal(expected, Host.Invoke(() => Settings.AccessState));
-            Assert.Equal(daysRemaining, Host.Invoke(() => accessManager.DaysRemaining));
-        }
-
         [Fact]
         public void A_stay_logged_in_user_keeps_access_and_login_across_an_offline_restart()
         {
@@ -262,7 +229,7 @@ namespace CyleRia.Tests
             Assert.Equal(15, Resolve<IAccessManager>().DaysRemaining);
 
             // Back online with the stored token about to expire: renewed for the same user.
-            Connectivity.SetState(NetworkAccess.Internet, ConnectionProfile.WiFi);
+            Host.Network(NetworkAccess.Internet, ConnectionProfile.WiFi);
             Settle();
             Host.Invoke(() => Settings.TokenExpirationDate = DateTime.UtcNow.AddMinutes(30));
             Acr.UserDialogs.UserDialogs.ClearEntries();

@@ -46,7 +46,7 @@ namespace CyleRia.Tests
             var contact = OpenContactPage();
             if (!includeDebugInfo)
             {
-                Run(vm => ((ContactPageViewModel)vm).IncludeDebugInfoTappedCommand);
+                Host.Toggle("Include debug info to help resolve your issue");
             }
             Type("Name (*)", "Anna Field");
             Type("Email (*)", "anna@example.com");
@@ -72,6 +72,8 @@ namespace CyleRia.Tests
             }
             // Name and email stay for the next message; subject and message are cleared.
             Assert.Equal(("Anna Field", ""), Host.Invoke(() => (contact.ContactModel.Name, contact.ContactModel.Subject)));
+            // A device has no user to fill in: the server's empty answer shows no alert.
+            Assert.Empty(Dialogs("alert"));
         }
 
         [Fact]

@@ -102,16 +102,7 @@ namespace CyleRia.Controls
 
             foreach (var item in ItemsSource)
             {
-                // A selector picks the template per item; a ViewCell template contributes its view.
-                var template = ItemTemplate is DataTemplateSelector selector
-                    ? selector.SelectTemplate(item, this)
-                    : ItemTemplate;
-                var content = template?.CreateContent();
-                var view = content as View ?? (content as ViewCell)?.View;
-
-                if (view == null)
-                    continue;
-
+                var view = (View)ItemTemplate.CreateContent();
                 view.BindingContext = item;
                 Children.Add(view);
             }

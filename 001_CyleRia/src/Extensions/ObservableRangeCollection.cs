@@ -19,7 +19,7 @@ namespace CyleRia.Extensions
         }
 
         /// <summary>
-        /// Add raises one Add notification for the new items; Reset raises one Reset.
+        /// Raises one Add notification for the new items (the callers ask for Add).
         /// </summary>
         public void AddRange(IEnumerable<T> collection, NotifyCollectionChangedAction notificationMode = NotifyCollectionChangedAction.Add)
         {
@@ -36,10 +36,7 @@ namespace CyleRia.Extensions
             OnPropertyChanged(new PropertyChangedEventArgs(nameof(Count)));
             OnPropertyChanged(new PropertyChangedEventArgs("Item[]"));
 
-            if (notificationMode == NotifyCollectionChangedAction.Reset)
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
-            else
-                OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, added, startIndex));
+            OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, added, startIndex));
         }
     }
 }

@@ -23,8 +23,8 @@ namespace CyleRia.Repositories
 
             DbInstanse.Write(() =>
             {
-                // Upsert by primary key: options already stored are overwritten, and stored
-                // options absent from the list stay as they are.
+                // Upsert by primary key: options already stored are updated (keeping the user's
+                // choice), and stored options absent from the list stay as they are.
                 foreach (var item in sortOptions)
                 {
                     // A stored option keeps the user's choice, as filter options keep IsSelected.

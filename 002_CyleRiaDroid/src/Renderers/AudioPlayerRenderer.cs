@@ -411,7 +411,7 @@ namespace CyleRia.Droid.Renderers
                 });
             }
 
-            // Playback resumes unless the previous state was something other than Normal or
+            // Playback resumes unless the previous state was something other than Unknown or
             // Playing. For example, paused before a reconnect means it stays paused.
             if (_prevMediaState == MediaStateEnum.Unknown || _prevMediaState == MediaStateEnum.Playing)
             {

@@ -79,24 +79,12 @@ namespace Prism.Navigation
         }
 
         /// <summary>
-        /// The parameters one navigation segment receives: the segment's own query pairs first,
-        /// then a copy of every entry of the given parameters.
+        /// The parameters one navigation segment receives: a copy of every entry of the given
+        /// parameters.
         /// </summary>
-        internal static NavigationParameters ForSegment(string query, INavigationParameters parameters, NavigationMode mode)
+        internal static NavigationParameters ForSegment(INavigationParameters parameters, NavigationMode mode)
         {
             var result = new NavigationParameters { Mode = mode };
-
-            if (!string.IsNullOrEmpty(query))
-            {
-                foreach (var pair in query.TrimStart('?').Split('&', StringSplitOptions.RemoveEmptyEntries))
-                {
-                    var index = pair.IndexOf('=');
-                    var key = index < 0 ? pair : pair.Substring(0, index);
-                    var value = index < 0 ? string.Empty : pair.Substring(index + 1);
-
-                    result.Add(Uri.UnescapeDataString(key), Uri.UnescapeDataString(value));
-                }
-            }
 
             if (parameters != null)
             {

@@ -202,7 +202,7 @@ namespace Prism.Navigation
 
             _pendingPops.TryGetValue(navigationPage, out var pending);
 
-            var parameters = pending?.Parameters ?? NavigationParameters.ForSegment(null, null, NavigationMode.Back);
+            var parameters = pending?.Parameters ?? NavigationParameters.ForSegment(null, NavigationMode.Back);
 
             try
             {

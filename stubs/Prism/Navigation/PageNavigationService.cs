@@ -41,7 +41,7 @@ namespace Prism.Navigation
                     return new NavigationResult { Exception = new InvalidOperationException("There is no page to go back to.") };
                 }
 
-                var error = await PageLifecycle.PopAsync(navigationPage, NavigationParameters.ForSegment(null, parameters, NavigationMode.Back));
+                var error = await PageLifecycle.PopAsync(navigationPage, NavigationParameters.ForSegment(parameters, NavigationMode.Back));
 
                 return error == null ? new NavigationResult { Success = true } : new NavigationResult { Exception = error };
             }
@@ -124,7 +124,7 @@ namespace Prism.Navigation
         }
 
         /// <summary>
-        /// "app:///A/B", "/A/B" are absolute; "A/B" is relative. Each segment may carry a query.
+        /// "app:///A/B", "/A/B" are absolute; "A/B" is relative.
         /// </summary>
         private static List<string> ParseSegments(string uri, out bool absolute)
         {
@@ -161,17 +161,13 @@ namespace Prism.Navigation
             return segments;
         }
 
-        private Segment CreateSegment(string segment, INavigationParameters parameters)
+        private Segment CreateSegment(string name, INavigationParameters parameters)
         {
-            var index = segment.IndexOf('?');
-            var name = index < 0 ? segment : segment.Substring(0, index);
-            var query = index < 0 ? null : segment.Substring(index);
-
             var page = (Page)_application.ContainerExtension.CreatePage(name);
 
             PageLifecycle.Attach(page);
 
-            return new Segment(name, page, NavigationParameters.ForSegment(query, parameters, NavigationMode.New));
+            return new Segment(name, page, NavigationParameters.ForSegment(parameters, NavigationMode.New));
         }
 
         /// <summary>

@@ -2,7 +2,6 @@ using Prism.Navigation;
 using Rg.Plugins.Popup.Pages;
 using Xamarin.Forms.Xaml;
 using CyleRia.Controls;
-using static CyleRia.Controls.CustomListView;
 using CyleRia.Helpers;
 using CyleRia.Models;
 using Xamarin.Forms;
