@@ -375,7 +375,7 @@ namespace CyleRia.AndroidHost
             Invoke(() =>
             {
                 FlushPendingPrint();
-                _console.WriteLine("> network " + (access == NetworkAccess.Internet ? string.Join(", ", profiles) : access.ToString()));
+                _console.WriteLine("> network " + (access == NetworkAccess.Internet ? string.Join(", ", profiles).ToLowerInvariant() : "off"));
                 Connectivity.SetState(access, profiles);
             });
         }
