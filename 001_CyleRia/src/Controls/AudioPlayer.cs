@@ -422,6 +422,10 @@ namespace CyleRia.Controls
 			if (string.IsNullOrWhiteSpace(PdfUrl) || string.IsNullOrWhiteSpace(ClassId))
 				return;
 
+			// Only one viewer is kept, as with the image.
+			if (_pdfViewer != null)
+				Children.Remove(_pdfViewer);
+
 			// The callback may fire during Children.Add; _addingControl stops it removing the
 			// frame mid-add, and the check below replays it afterwards.
 			_pdfViewer = new PdfControl(false, PdfLoadingCompleted)
