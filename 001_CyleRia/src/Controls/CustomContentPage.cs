@@ -28,15 +28,16 @@ namespace CyleRia.Controls
         #region Properties
 
         /// <summary>
-        /// The default list is one instance shared by every page that never sets this property,
-        /// which is why the constructor clears it.
+        /// Each page that never sets this property gets its own default list, which the
+        /// constructor clears.
         /// </summary>
         public static readonly BindableProperty CustomToolbarItemsProperty =
             BindableProperty.Create(
                 nameof(CustomToolbarItems),
                 typeof(IList<NavigationBarButton>),
                 typeof(CustomContentPage),
-                new List<NavigationBarButton>());
+                null,
+                defaultValueCreator: bindable => new List<NavigationBarButton>());
 
         public static readonly BindableProperty IsShownSecondaryToolbalProperty =
             BindableProperty.Create(
@@ -64,8 +65,7 @@ namespace CyleRia.Controls
         public CustomContentPage()
         {
             this.BackgroundColor = Color.White;
-            // Clears the shared default list so items from an earlier page do not show up on this
-            // one.
+            // Starts this page's default list empty.
             this.CustomToolbarItems.Clear();
 
             this._navigationViewGrid = null;
@@ -89,14 +89,15 @@ namespace CyleRia.Controls
         }
 
         /// <summary>
-        /// Title and the secondary flag both change what the header shows, so either one rebuilds
-        /// it.
+        /// Title, the toolbar items and the secondary flag all change what the header shows, so
+        /// any one rebuilds it.
         /// </summary>
         protected override void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             base.OnPropertyChanged(propertyName);
 
-            if (propertyName == nameof(IsShownSecondaryToolbal) || propertyName == nameof(Title))
+            if (propertyName == nameof(IsShownSecondaryToolbal) || propertyName == nameof(Title) ||
+                propertyName == nameof(CustomToolbarItems))
             {
                 this.BuildHeader();
             }
