@@ -62,13 +62,13 @@ namespace CyleRia.Controls
         }
 
         /// <summary>
-        /// Relayout only after a width change of more than 10 units and only once a layout has
-        /// already happened, which skips small jitter and the first size pass.
+        /// Relayout only after a width change of more than 10 units to a measured width, which
+        /// skips small jitter and unmeasured size passes.
         /// </summary>
         private void OnSizeChanged(object sender, EventArgs e)
         {
             var treshold = 10;
-            if (Math.Abs(Width - width) > treshold && Math.Abs(width) > treshold)
+            if (Math.Abs(Width - width) > treshold && Width > 0)
             {
                 Children.Clear();
                 AddItemsToParent(ItemsSource);
@@ -101,11 +101,11 @@ namespace CyleRia.Controls
             var totalRowWidth = Width - Padding.Left - Padding.Right;
             var widthTemplate = elementView.WidthRequest + elementView.Margin.Left + elementView.Margin.Right;
 
-            // Integer division floors the count; a single column makes the spacing divide by zero,
-            // and a template wider than the grid gives zero columns.
-            var columnCount = (int)totalRowWidth / (int)widthTemplate;
+            // Integer division floors the count, kept at one column at least; a single column
+            // gets no spacing.
+            var columnCount = Math.Max(1, (int)totalRowWidth / (int)widthTemplate);
             var free = totalRowWidth - columnCount * widthTemplate;
-            ColumnSpacing = free / (columnCount - 1);
+            ColumnSpacing = columnCount > 1 ? free / (columnCount - 1) : 0;
 
             for (var i = 0; i < columnCount; i++)
             {
@@ -191,9 +191,8 @@ namespace CyleRia.Controls
             return (View)template.CreateContent();
         }
         /// <summary>
-        /// Any added item triggers a full rebuild; a removal only drops the child at the category
-        /// index, which does not match child positions once headers and programs occupy several
-        /// children each.
+        /// Any added or removed item triggers a full rebuild, since headers and programs occupy
+        /// several children per category.
         /// </summary>
         private void OnItemsSourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
         {
@@ -203,7 +202,8 @@ namespace CyleRia.Controls
             }
             if (e.OldItems != null)
             {
-                Children.RemoveAt(e.OldStartingIndex);
+                Children.Clear();
+                AddItemsToParent(ItemsSource);
             }
 
             if (e.NewItems != null)
