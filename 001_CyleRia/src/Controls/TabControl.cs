@@ -24,7 +24,8 @@ namespace CyleRia.Controls
 
         public static readonly BindableProperty ItemsSourceProperty = BindableProperty.Create(nameof(ItemsSource),
             typeof(ObservableCollection<TabItem>), typeof(TabControl),
-            defaultValue: new ObservableCollection<TabItem>(), BindingMode.TwoWay);
+            defaultValue: null, BindingMode.TwoWay,
+            defaultValueCreator: bindable => new ObservableCollection<TabItem>());
 
         public ObservableCollection<TabItem> ItemsSource
         {
