@@ -18,10 +18,13 @@ namespace CyleRia.Controls.Tablet
         private const int DISPLAYED_FILTER_OPTION_COUNT = 4;
         private const double EPSILON = 0.001;
         /// <summary>
-        /// Measured sizes per child, reused across measure passes. Cleared whenever spacing changes
-        /// or the measure is invalidated, so entries never outlive a layout change.
+        /// Measured sizes per child, reused across measure passes with the same constraints.
+        /// Cleared whenever spacing or the constraints change or a measure is invalidated, so
+        /// entries never outlive a layout change.
         /// </summary>
         private readonly Dictionary<View, SizeRequest> measureCache = new Dictionary<View, SizeRequest>();
+        private double _cachedWidthConstraint = double.NaN;
+        private double _cachedHeightConstraint = double.NaN;
         private double _width;
         private double _height;
         private bool _updating;
@@ -429,6 +432,13 @@ namespace CyleRia.Controls.Tablet
             double minWidth = 0.0, minHeight = 0.0;
             double maxWidth = 0.0;
 
+            if (!widthConstraint.Equals(_cachedWidthConstraint) || !heightConstraint.Equals(_cachedHeightConstraint))
+            {
+                measureCache.Clear();
+                _cachedWidthConstraint = widthConstraint;
+                _cachedHeightConstraint = heightConstraint;
+            }
+
             foreach (var child in Children.Where(c => c.IsVisible))
             {
                 if (!measureCache.TryGetValue(child, out var sizeRequest))
@@ -483,6 +493,12 @@ namespace CyleRia.Controls.Tablet
         {
             measureCache.Clear();
             base.InvalidateMeasure();
+        }
+
+        protected override void OnChildMeasureInvalidated()
+        {
+            measureCache.Clear();
+            base.OnChildMeasureInvalidated();
         }
 
         protected override void OnSizeAllocated(double width, double height)
