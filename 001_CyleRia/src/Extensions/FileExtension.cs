@@ -153,9 +153,8 @@ namespace CyleRia.Extensions
                             oldPath = Path.Combine(oldPath, MediaFolder);
                         }
 
-                        // A null oldPath makes GetFiles throw, which ends in the catch block and
-                        // returns false.
-                        var files = Directory.GetFiles(oldPath);
+                        // A null or missing oldPath leaves nothing to move.
+                        var files = oldPath != null && Directory.Exists(oldPath) ? Directory.GetFiles(oldPath) : new string[0];
 
                         if (files.Length != 0)
                         {
@@ -323,8 +322,8 @@ namespace CyleRia.Extensions
         /// <summary>
         /// Also rewrites file.Name as the URI's last segment without its extension, plus the hash
         /// of the full URI, plus the extension. For example, ".../lesson1.mp4" becomes
-        /// "lesson1_&lt;hash&gt;.mp4". If the URI has no '/' or '.', the existing Name is kept. The
-        /// media folder is created on every call.
+        /// "lesson1_&lt;hash&gt;.mp4". If the URI has no '/' or its last segment has no '.', the
+        /// existing Name is kept. The media folder is created on every call.
         /// </summary>
         public static string FullPathForFile(this FileModel file)
         {
@@ -337,7 +336,7 @@ namespace CyleRia.Extensions
                 var start = file.Uri.AbsoluteUri.LastIndexOf('/');
                 var end = file.Uri.AbsoluteUri.LastIndexOf('.');
 
-                if (start != -1 && end != -1)
+                if (start != -1 && end > start)
                 {
                     var name = file.Uri.AbsoluteUri.Substring(file.Uri.AbsoluteUri.LastIndexOf('/') + 1, end - start - 1);
                     var extension = file.Uri.AbsoluteUri.Substring(end + 1);
