@@ -207,6 +207,7 @@ namespace CyleRia.Extensions
             {
                 if (masterDetailPage.Detail is NavigationPage navPage)
                 {
+                    navigationPage = navPage;
                     currentPage = navPage.CurrentPage;
                 }
             }
