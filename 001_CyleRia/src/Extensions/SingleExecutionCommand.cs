@@ -79,13 +79,19 @@ namespace CyleRia.Extensions
             // constructor sets only one of _task or _func, and _task is checked first.
             _canExecute = false;
 
-            if (_task != null)
-                await _task(parameter);
-            else if (_func != null)
-                _func();
-
-            // Restored only after the task completes; CanExecute reports false for the whole run.
-            _canExecute = true;
+            try
+            {
+                if (_task != null)
+                    await _task(parameter);
+                else if (_func != null)
+                    _func();
+            }
+            finally
+            {
+                // Restored only after the task completes or throws; CanExecute reports false for
+                // the whole run.
+                _canExecute = true;
+            }
         }
 
         #endregion
@@ -160,12 +166,17 @@ namespace CyleRia.Extensions
 
             _canExecute = false;
 
-            if (_task != null)
-                await _task((T)parameter);
-            else if (_func != null)
-                _func((T)parameter);
-
-            _canExecute = true;
+            try
+            {
+                if (_task != null)
+                    await _task((T)parameter);
+                else if (_func != null)
+                    _func((T)parameter);
+            }
+            finally
+            {
+                _canExecute = true;
+            }
         }
 
         #endregion
