@@ -236,7 +236,13 @@ namespace CyleRia.Helpers
     			{
     				if (File.Exists(filename))
     				{
-    					var bytes = File.ReadAllBytes(filename);
+    					byte[] bytes;
+    					using (var stream = new FileStream(filename, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+    					using (var memory = new MemoryStream())
+    					{
+    						stream.CopyTo(memory);
+    						bytes = memory.ToArray();
+    					}
     					return bytes.Length < FileLimitHigh ? bytes : null;
     				}
     				return null;
