@@ -34,9 +34,11 @@ namespace CyleRia.Helpers
                 {"oauth_version", "1.0"},
             };
 
+            SortedDictionary<string, string> oauthParams = new SortedDictionary<string, string>(sd);
+
             if (!string.IsNullOrEmpty(req.RequestUri.Query))
             {
-                foreach (KeyValuePair<string, string> item in ParseParams(req.RequestUri.Query))
+                foreach (KeyValuePair<string, string> item in ParseParams(req.RequestUri.Query.TrimStart('?')))
                 {
                     sd.Add(item.Key, item.Value);
                 }
@@ -53,7 +55,7 @@ namespace CyleRia.Helpers
                 WebUtility.UrlEncode(baseString.Substring(0, baseString.LastIndexOf('&')));
             string signature = GenerateSignature(baseString);
             signature = WebUtility.UrlEncode(signature);
-            string header = GenerateHeader(sd, signature);
+            string header = GenerateHeader(oauthParams, signature);
             req.Headers.Add("Authorization", header);
             return req;
         }
