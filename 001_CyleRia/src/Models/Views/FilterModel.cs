@@ -74,12 +74,12 @@ namespace CyleRia.Models.Views
             {
                 return _maxLength;
             }
-            // Mirror of MinLength: a maximum below the minimum clears the minimum.
+            // Mirror of MinLength: a maximum (other than -1) below the minimum clears the minimum.
             set
             {
                 SetProperty(ref _maxLength, value);
 
-                if (!_ignoreLengthValidation && _maxLength < _minLength)
+                if (!_ignoreLengthValidation && _maxLength != -1 && _maxLength < _minLength)
                 {
                     _ignoreLengthValidation = true;
                     MinLength = -1;
