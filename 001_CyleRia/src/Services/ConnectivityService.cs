@@ -22,6 +22,7 @@ namespace CyleRia.Services
     {
         private readonly IRefitService _refitService;
         private bool _isTracking;
+        private int _timerGeneration;
         private IList<ConnectionProfile> previousConnectionProfiles;
         private NetworkAccess previousConnectionState;
 
@@ -68,6 +69,7 @@ namespace CyleRia.Services
             LogHelper.Debug();
             Connectivity.ConnectivityChanged += Connectivity_ConnectivityChanged;
             _isTracking = true;
+            _timerGeneration++;
             SheduleTimer();
             Task.Run(async () =>
             {
@@ -144,9 +146,10 @@ namespace CyleRia.Services
         private void SheduleTimer()
         {
             LogHelper.Debug();
+            var generation = _timerGeneration;
             Device.StartTimer(TimeSpan.FromSeconds(20), () =>
             {
-                if (!_isTracking)
+                if (!_isTracking || generation != _timerGeneration)
                 {
                     return false;
                 }
@@ -163,7 +166,7 @@ namespace CyleRia.Services
                         OnConnectivityChanged(this, new ConnectivityChangedEventArgs { IsConnected = _isConnected });
                         OnConnectivityTypeChanged(this, new ConnectivityTypeChangedEventArgs { IsConnected = _isConnected, ConnectionTypes = ConnectionTypes });
                     }
-                    if (_isTracking)
+                    if (_isTracking && generation == _timerGeneration)
                     {
                         SheduleTimer();
                     }
