@@ -40,7 +40,7 @@ namespace CyleRia.Services
             }
 
             pauseToken.ThrowIfCancellationRequested();
-            HttpResponseMessage response;
+            HttpResponseMessage response = null;
             try
             {
                 // A non-zero offset sends a Range request starting at the bytes already stored.
@@ -114,6 +114,10 @@ namespace CyleRia.Services
             {
                 LogHelper.Debug($"Suspended downloading {file.Name}, {file.Downloded}/{file.TotalDataLength}");
                 LogHelper.Error(ex);
+            }
+            finally
+            {
+                response?.Dispose();
             }
             return file;
         }
