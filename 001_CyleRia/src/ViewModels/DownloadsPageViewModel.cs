@@ -304,6 +304,8 @@ namespace CyleRia.ViewModels
             // Ceiling division: 41 classes at 20 per page gives 3 pages; an empty list gives 0.
             _totalPages = _allYogaClasses == null ? 0 :
                 (int)System.Math.Ceiling((double)_allYogaClasses.Count / _countPerPage);
+            if (_currentPage >= _totalPages)
+                _currentPage = System.Math.Max(0, _totalPages - 1);
 
             UpdateClasses();
         }
