@@ -90,21 +90,20 @@ namespace CyleRia.ViewModels
                     }
 
                     // Builds an analytics value such as "Style : Hatha, Yin". With nothing
-                    // selected it becomes "Style : ". This relies on a Style category being
-                    // present.
-                    var style = $"{FilterType.Style.ToString()} : {string.Join(", ", Filter.FilterCategories.FirstOrDefault(d => d.Type == FilterType.Style).FilterOptions.Where(d => d.IsSelected).Select(d => d.Title))}";
+                    // selected, or no Style category loaded, it becomes "Style : ".
+                    var style = $"{FilterType.Style.ToString()} : {string.Join(", ", Filter.FilterCategories.FirstOrDefault(d => d.Type == FilterType.Style)?.FilterOptions.Where(d => d.IsSelected).Select(d => d.Title) ?? Enumerable.Empty<string>())}";
 
                     // One entry per focus group, joined with "; ", for example "Breath : Calm,
                     // Deep; Hips : Open".
-                    var focus = string.Join("; ", Filter.FilterFocuseGroups.Select(data => $"{data.Title} : {string.Join(", ", data.FilterOptions.Where(d => d.IsSelected).Select(d => d.Title))}"));
+                    var focus = string.Join("; ", Filter.FilterFocuseGroups?.Select(data => $"{data.Title} : {string.Join(", ", data.FilterOptions.Where(d => d.IsSelected).Select(d => d.Title))}") ?? Enumerable.Empty<string>());
 
                     var types = new List<FilterType> { FilterType.Teacher, FilterType.Level, FilterType.Intensity };
                     var typePairs = new Dictionary<FilterType, string>();
                     foreach (var filterType in types)
                     {
-                        // Uses the same "Type : a, b" form as Style. Each of these categories must
-                        // exist, or FirstOrDefault returns null.
-                        typePairs.Add(filterType, $"{filterType.ToString()} : {string.Join(", ", Filter.FilterCategories.FirstOrDefault(d => d.Type == filterType).FilterOptions.Where(d => d.IsSelected).Select(d => d.Title))}");
+                        // Uses the same "Type : a, b" form as Style, also when the category is
+                        // missing.
+                        typePairs.Add(filterType, $"{filterType.ToString()} : {string.Join(", ", Filter.FilterCategories.FirstOrDefault(d => d.Type == filterType)?.FilterOptions.Where(d => d.IsSelected).Select(d => d.Title) ?? Enumerable.Empty<string>())}");
                     }
 
                     var parameters = new Dictionary<string, string>
@@ -409,7 +408,7 @@ namespace CyleRia.ViewModels
                     Filter.FilterCategories = filterCategories;
                 }
 
-                if (Filter.FilterFocuseGroups != null)
+                if (newFilter.FilterFocuseGroups != null)
                 {
                     var filterFocuseGroups = new List<FilterCategoryModel>();
                     foreach (var group in newFilter.FilterFocuseGroups)
@@ -418,7 +417,7 @@ namespace CyleRia.ViewModels
 
                         // Focus groups have no type and are matched by Title. Renaming a group
                         // therefore loses its selections.
-                        var updatedGroup = Filter.FilterFocuseGroups.FirstOrDefault(g => g.Title == group.Title);
+                        var updatedGroup = Filter.FilterFocuseGroups?.FirstOrDefault(g => g.Title == group.Title);
                         if (updatedGroup == null)
                         {
                             updatedGroup = new FilterCategoryModel
