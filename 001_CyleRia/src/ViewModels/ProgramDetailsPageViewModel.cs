@@ -271,6 +271,7 @@ namespace CyleRia.ViewModels
 
                         // Later review changes are mirrored into the details group; the handler is
                         // removed in OnNavigatedFrom.
+                        ReviewAndComments.CollectionChanged -= ReviewCollectionChanged;
                         ReviewAndComments.CollectionChanged += ReviewCollectionChanged;
 
                         if (Program.YogaClasses != null)
@@ -320,6 +321,12 @@ namespace CyleRia.ViewModels
             {
                 ListViewSource = new ObservableCollection<GroupedObservableCollection<int, BindableBase>>();
                 _listViewSource.Add(_details);
+            }
+
+            if (ReviewAndComments != null)
+            {
+                ReviewAndComments.CollectionChanged -= ReviewCollectionChanged;
+                ReviewAndComments.CollectionChanged += ReviewCollectionChanged;
             }
 
             if (parameters.ContainsKey(ConstantHelper.ReviewsParameter))
