@@ -103,10 +103,10 @@ namespace CyleRia.Droid.Effects
 
                 case MotionEventActions.Move:
                     {
-                        // The move is ignored while either axis stays within 5 px, so the press is
-                        // only cancelled when both axes move 5 px or more.
+                        // The move is ignored while both axes stay within 5 px, so the press is
+                        // cancelled when either axis moves 5 px or more.
                         if (Math.Abs(_downCoordinates.X - e.Event.GetX()) < 5 
-                            || Math.Abs(_downCoordinates.Y - e.Event.GetY()) < 5)
+                            && Math.Abs(_downCoordinates.Y - e.Event.GetY()) < 5)
                         break;
 
                         // Hands touch back to the scroll view once the finger really moves,
