@@ -49,6 +49,7 @@ namespace CyleRia.Droid.Receivers
             if (serviceAction != null)
             {
                 var service = new Android.Content.Intent(serviceAction);
+                service.SetPackage(context.PackageName);
                 context.StartService(service);
             }
         }
