@@ -217,8 +217,9 @@ namespace CyleRia.Droid.Renderers
                     if (castSession != null)
                     {
                         castSession.RemoteMediaClient.Stop();
-                        // The session is disposed after stopping playback. The media server that
+                        // The session is ended after stopping playback. The media server that
                         // served local files to the receiver is then no longer needed.
+                        SplashActivity.CastContext.SessionManager.EndCurrentSession(true);
                         castSession.Dispose();
                     }
                     var container = (Xamarin.Forms.Application.Current as App)?.Container;
@@ -246,6 +247,13 @@ namespace CyleRia.Droid.Renderers
 
             // Any previous local player is released before a new one is built. A cast player is
             // left alone, because ClearPlayerResources skips it.
+            if (_exoPlayer != null && _currentPlayer != null && _currentPlayer == _castPlayer)
+            {
+                _exoPlayer.RemoveListener(this);
+                _exoPlayer.Release();
+                _exoPlayer.Dispose();
+            }
+
             if (_currentPlayer != null)
             {
                 ClearPlayerResources();
@@ -271,9 +279,12 @@ namespace CyleRia.Droid.Renderers
             var localButton = _localPlayerView.FindViewById<MediaRouteButton>(Resource.Id.localMediaRouteButton);
             CastButtonFactory.SetUpMediaRouteButton(Context, localButton);
 
-            _castPlayer = new CastPlayer(_castContext);
-            _castPlayer.AddListener(this);
-            _castPlayer.SetSessionAvailabilityListener(this);
+            if (_castPlayer == null)
+            {
+                _castPlayer = new CastPlayer(_castContext);
+                _castPlayer.AddListener(this);
+                _castPlayer.SetSessionAvailabilityListener(this);
+            }
 
             _castControlView.Player = _castPlayer;
 
@@ -409,6 +420,7 @@ namespace CyleRia.Droid.Renderers
                 {
                     _currentPlayer.SeekTo(_currentPlayTime);
                 });
+                _currentPlayTime = 0;
             }
 
             // Playback resumes unless the previous state was something other than Unknown or
@@ -496,7 +508,7 @@ namespace CyleRia.Droid.Renderers
         {
             // Reloads only on a transition from disconnected to connected while nothing is
             // playing. The position is saved first so SetUpPlayer can restore it.
-            if (!_exoPlayer.IsPlaying && e.IsConnected && _prevConnectionState != e.IsConnected)
+            if (_exoPlayer != null && !_exoPlayer.IsPlaying && e.IsConnected && _prevConnectionState != e.IsConnected)
             {
                 _currentPlayTime = _exoPlayer.CurrentPosition;
 
@@ -511,7 +523,7 @@ namespace CyleRia.Droid.Renderers
 
         private void ClearPlayerResources()
         {
-            // The cast player is never released here, because it is recreated for each URL and its
+            // The cast player is never released here, because it is reused across URLs and its
             // session outlives the local player.
             if (_currentPlayer == null || _currentPlayer == _castPlayer)
             {
