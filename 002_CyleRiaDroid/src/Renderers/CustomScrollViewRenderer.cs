@@ -30,7 +30,7 @@ namespace CyleRia.Droid.Renderers
             {
                 Instance = this;
             }
-            else
+            else if (Instance == this)
             {
                 Instance = null;
             }
@@ -38,7 +38,8 @@ namespace CyleRia.Droid.Renderers
 
         protected override void Dispose(bool disposing)
         {
-            Instance = null;
+            if (Instance == this)
+                Instance = null;
             base.Dispose(disposing);
         }
     }
