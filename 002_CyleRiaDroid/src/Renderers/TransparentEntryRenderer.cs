@@ -31,9 +31,9 @@ namespace CyleRia.Droid.Renderers
                 // keyboard still work.
                 if (Element != null && !Element.IsPassword && Element.Keyboard != Keyboard.Email)
                 {
-                    // Sets only the no-suggestions flag and drops the text class bits the entry
+                    // Adds the no-suggestions flag and keeps the class bits the entry
                     // had before.
-                    Control.InputType = Android.Text.InputTypes.TextFlagNoSuggestions;
+                    Control.InputType = Control.InputType | Android.Text.InputTypes.TextFlagNoSuggestions;
                     Control.Typeface = Typeface.Default;
                 }
             }
