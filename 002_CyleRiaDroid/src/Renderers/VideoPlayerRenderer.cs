@@ -435,6 +435,7 @@ namespace CyleRia.Droid.Renderers
                 }
                 else
                 {
+                    _source = _mediaSourceBuilder.BuildMediaSource(sourceUri);
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
                         _exoPlayer.Prepare(_source);
