@@ -240,6 +240,30 @@ namespace CyleRia.Tests
         }
 
         [Fact]
+        public void Storage_switched_to_the_sd_card_shows_no_error_back_at_home()
+        {
+            LogIn("learner");
+            Host.OpenMenu();
+            Settle();
+            Tap("My Downloads");
+            Shown<DownloadsPageViewModel>();
+            Tap("Settings");
+            var settings = Shown<DownloadsSettingsPageViewModel>();
+
+            Host.Toggle("Store downloads on SD card storage");
+            Settle();
+            Assert.Contains("All data will be transferred to external storage", Dialogs("confirm"));
+            Assert.True(Host.Invoke(() => settings.StoreOnCd));
+
+            Host.OpenMenu();
+            Settle();
+            Tap("Home");
+            Shown<HomePageViewModel>();
+            Settle();
+            Assert.Empty(Dialogs("alert"));
+        }
+
+        [Fact]
         public void Download_that_failed_resumes_after_a_restart()
         {
             LogIn("learner");
