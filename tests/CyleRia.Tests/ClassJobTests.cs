@@ -198,6 +198,23 @@ namespace CyleRia.Tests
         }
 
         [Fact]
+        public void Filter_length_keeps_the_minimum_when_the_maximum_is_emptied()
+        {
+            StartAsDevice();
+            OpenAllClasses();
+            Tap("Filter");
+            Shown<FilterPageViewModel>();
+            Tap("Length");
+            Type("Minimum Time", "20");
+            Type("Maximum Time", "40");
+            Sees("from 20 min — till 40 min");
+
+            Type("Maximum Time", "");
+
+            Sees("At least 20 min");
+        }
+
+        [Fact]
         public void Filter_of_all_classes_is_kept_apart_from_the_favorites_filter()
         {
             StartAsUser();
