@@ -307,6 +307,29 @@ namespace CyleRia.Tests
         }
 
         [Fact]
+        public void Program_review_written_after_opening_one_of_its_classes_shows_in_the_details()
+        {
+            StartAtHome();
+            LogInAsNewUser();
+            OpenProgramFromHome(501);
+            Tap("Classes");
+            Tap("First Steps on the Mat");
+            Shown<ClassDetailsPageViewModel>();
+            Host.Back();
+            Shown<ProgramDetailsPageViewModel>();
+            Tap("Details");
+
+            Tap("WRITE A REVIEW");
+            Shown<WriteReviewPageViewModel>();
+            Run(vm => ((WriteReviewPageViewModel)vm).StarTappedCommand, 4);
+            Type("Type your review...", "Lovely program");
+            Tap("POST REVIEW");
+
+            Shown<ProgramDetailsPageViewModel>();
+            Sees("Lovely program");
+        }
+
+        [Fact]
         public void Program_guide_is_closed_to_an_expired_trial()
         {
             StartAtHome();
