@@ -59,7 +59,7 @@ namespace CyleRia.Tests
             }
         }
 
-        // ---- start sequence (§1) ----
+        // ---- start sequence ----
 
         [Fact]
         public void Later_start_logs_the_device_in_and_goes_home_without_the_question()
@@ -111,7 +111,7 @@ namespace CyleRia.Tests
             Sees(accountItem);
         }
 
-        // ---- J1 log in ----
+        // ---- log in ----
 
         [Theory]
         [InlineData(0, null, "You have 15 days remaining on your trial.")]
@@ -155,7 +155,7 @@ namespace CyleRia.Tests
             Assert.Equal(0, SessionsOf("anna1"));
         }
 
-        // ---- J2 register ----
+        // ---- register ----
 
         private void FillRegistration(string username, string displayName = "Anna", string email = "anna@mail.example.com",
             string firstName = "Anna", string lastName = "Lee", string password = "Secret12", string confirmation = "Secret12")
@@ -232,7 +232,7 @@ namespace CyleRia.Tests
             Assert.Equal(0, SessionsOf("anna1"));
         }
 
-        // ---- J3 menu navigation ----
+        // ---- menu navigation ----
 
         private string[] MenuTitles() => Host.Invoke(() => ((MenuPageViewModel)((MasterDetailPage)Host.App.MainPage).Master.BindingContext).MenuItems.Select(i => i.Title).ToArray());
 
@@ -295,7 +295,7 @@ namespace CyleRia.Tests
             Assert.Equal(new[] { "All Classes", "All Programs", "My Favorites", "Login or Create Account", "Join Now", "Support" }, greyed);
         }
 
-        // ---- J25 change user ----
+        // ---- change user ----
 
         [Fact]
         public void Change_user_logs_in_another_user_and_drops_the_previous_subscription()
@@ -319,7 +319,7 @@ namespace CyleRia.Tests
             Assert.Equal("berta1", Host.Invoke(() => Settings.Username));
         }
 
-        // ---- J32 Android back ----
+        // ---- Android back ----
 
         [Fact]
         public void Back_on_home_asks_first_then_quits_on_a_second_press()

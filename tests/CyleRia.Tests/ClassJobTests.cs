@@ -100,7 +100,7 @@ namespace CyleRia.Tests
             }
         }
 
-        // ---- J7 browse ----
+        // ---- browse ----
 
         [Fact]
         public void All_classes_shows_the_count_and_loads_the_next_page_when_scrolled_to_the_end()
@@ -155,7 +155,7 @@ namespace CyleRia.Tests
             Assert.Same(vm, Host.Invoke(() => Host.CurrentPage.BindingContext));
         }
 
-        // ---- J8 filter ----
+        // ---- filter ----
 
         [Fact]
         public void Filter_applied_narrows_the_list_on_the_server_and_survives_a_restart()
@@ -238,7 +238,7 @@ namespace CyleRia.Tests
             Assert.DoesNotContain(Host.Invoke(() => filter.Filter.FilterCategories.SelectMany(c => c.FilterOptions ?? new List<FilterOptionItemModel>())), o => o.IsSelected);
         }
 
-        // ---- J9 keyword search ----
+        // ---- keyword search ----
 
         [Fact]
         public void Keyword_search_reloads_the_list_and_the_keyword_is_kept()
@@ -263,7 +263,7 @@ namespace CyleRia.Tests
             Sees("Classes (3)");
         }
 
-        // ---- J10 sort ----
+        // ---- sort ----
 
         [Fact]
         public void Sort_chosen_reloads_the_list_and_survives_a_filter_refresh_and_a_restart()
@@ -304,7 +304,7 @@ namespace CyleRia.Tests
             Assert.Null(Host.Invoke(() => vm.SelectedSortItem));
         }
 
-        // ---- J11 class details ----
+        // ---- class details ----
 
         [Fact]
         public void Class_details_show_the_servers_texts_and_a_related_class_opens_its_details()
@@ -336,7 +336,7 @@ namespace CyleRia.Tests
             Assert.Equal(101, Host.Invoke(() => related.Class.Id));
         }
 
-        // ---- J17 favorites ----
+        // ---- favorites ----
 
         [Fact]
         public void User_adds_a_favorite_sees_it_in_my_favorites_and_removes_it_in_edit_mode()

@@ -117,7 +117,7 @@ namespace CyleRia.Tests
             }
         }
 
-        // ---- J4 Home ----
+        // ---- Home ----
 
         [Fact]
         public void Home_shows_the_servers_sections_and_view_all_opens_that_sections_media()
@@ -178,7 +178,7 @@ namespace CyleRia.Tests
             Sees(Store.Data.Programs.First(p => p.Id == page.ProgramSections[0].ProgramIds[0]).Title);
         }
 
-        // ---- J5 Goal page ----
+        // ---- Goal page ----
 
         [Fact]
         public void Beginner_goal_opens_yoga_for_beginners()
@@ -213,7 +213,7 @@ namespace CyleRia.Tests
             Sees($"Classes ({ClassesWhere(c => c.Focuses.Contains("47"))})");
         }
 
-        // ---- J6 Yoga for beginners ----
+        // ---- Yoga for beginners ----
 
         [Fact]
         public void Yoga_for_beginners_lists_beginner_programs_and_opens_beginner_classes()
@@ -256,7 +256,7 @@ namespace CyleRia.Tests
             Assert.Equal(1, PageViews("VideoPageViewModel"));
         }
 
-        // ---- J21 Programs by category, J22 program details ----
+        // ---- Programs by category, program details ----
 
         [Fact]
         public void Programs_page_opens_a_category_and_its_programs_details()
@@ -389,7 +389,7 @@ namespace CyleRia.Tests
             Shown<ProgramDetailsPageViewModel>();
         }
 
-        // ---- J29 About ----
+        // ---- About ----
 
         [Fact]
         public void About_shows_the_version_and_opens_site_policy_store_and_share()
@@ -430,7 +430,7 @@ namespace CyleRia.Tests
             }
         }
 
-        // ---- J30 Rating request ----
+        // ---- Rating request ----
 
         private void GoHomeWithReviewState(int plays, int asked, double daysSinceLastAsk, bool selected = false)
         {

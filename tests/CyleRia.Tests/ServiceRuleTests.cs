@@ -18,7 +18,7 @@ using Xunit;
 namespace CyleRia.Tests
 {
     /// <summary>
-    /// Connectivity (J31) and the server-call rules every job rests on: ApiService's offline, 401
+    /// Connectivity and the server-call rules every job rests on: ApiService's offline, 401
     /// and retry paths, the access state kept offline, and DataManager's token refresh.
     /// </summary>
     public class ServiceRuleTests : AppTest
@@ -62,7 +62,7 @@ namespace CyleRia.Tests
             Assert.False(string.IsNullOrEmpty(token));
         }
 
-        // ---- J31 connectivity ----
+        // ---- connectivity ----
 
         [Fact]
         public void Offline_shows_the_red_notice_and_back_online_an_unknown_access_state_is_read_again()
@@ -226,7 +226,7 @@ namespace CyleRia.Tests
 
             Shown<DownloadsPageViewModel>();
             Assert.Equal(AccessStateEnum.UserRegisteredTrial, Resolve<IAccessManager>().AccessState);
-            Assert.Equal(15, Resolve<IAccessManager>().DaysRemaining);
+            Assert.Equal(ApiStore.UserTrialDays, Resolve<IAccessManager>().DaysRemaining);
 
             // Back online with the stored token about to expire: renewed for the same user.
             Host.Network(NetworkAccess.Internet, ConnectionProfile.WiFi);

@@ -5,7 +5,7 @@ using Xunit;
 namespace CyleRia.Tests
 {
     /// <summary>
-    /// J28 Support / contact: Support page → Contact page → the support desk gets the logs and the
+    /// Support / contact: Support page → Contact page → the support desk gets the logs and the
     /// ticket.
     /// </summary>
     public class SupportJobTests : AppTest

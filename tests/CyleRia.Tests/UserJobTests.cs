@@ -85,7 +85,7 @@ namespace CyleRia.Tests
 
         private bool Enabled(string text) => Host.Invoke(() => Host.Elements().OfType<RoundButton>().First(b => b.Text == text).IsEnabled);
 
-        // ---- J18 write review, J19 reply, J20 notes ----
+        // ---- write review, reply, notes ----
 
         [Fact]
         public void Written_review_reaches_the_server_shows_in_the_details_and_takes_a_reply()
@@ -204,7 +204,7 @@ namespace CyleRia.Tests
             }
         }
 
-        // ---- J23 account and profile ----
+        // ---- account and profile ----
 
         [Fact]
         public void Edited_profile_reaches_the_server_and_shows_on_the_account_page()
@@ -243,7 +243,7 @@ namespace CyleRia.Tests
             Assert.Equal(("anna1", "anna1@mail.example", "Last"), (Anna().DisplayName, Anna().Email, Anna().LastName));
         }
 
-        // ---- J24 change password ----
+        // ---- change password ----
 
         private void ChangePassword(string current, string next, string confirmation)
         {
@@ -290,7 +290,7 @@ namespace CyleRia.Tests
             Assert.Equal("Secret12", Anna().Password);
         }
 
-        // ---- J26 subscription details ----
+        // ---- subscription details ----
 
         [Theory]
         [InlineData("Google", true, "")]
@@ -323,7 +323,7 @@ namespace CyleRia.Tests
             }
         }
 
-        // ---- J27 join ----
+        // ---- join ----
 
         private void OpenJoin()
         {
