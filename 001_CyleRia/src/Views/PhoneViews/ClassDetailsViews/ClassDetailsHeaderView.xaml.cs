@@ -12,7 +12,7 @@ namespace CyleRia.Views.PhoneViews.ClassDetailsViews
         {
             InitializeComponent();
 
-            // The category tags are built by LoadDataTemplate (ClassDetailsHeaderView.2.xaml.cs).
+            // The category tags are built by LoadDataTemplate (ClassDetailsHeaderView.CategoryTemplate.xaml.cs).
             categoriesView.ItemTemplate = new DataTemplate(LoadDataTemplate);
         }
 

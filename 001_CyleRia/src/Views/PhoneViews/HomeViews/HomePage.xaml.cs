@@ -11,7 +11,7 @@ namespace CyleRia.Views.PhoneViews.HomeViews
     public partial class HomePage : CustomContentPage
     {
         /// <summary>
-        /// HomePage.2 builds the page in code and supplies InitializeComponent.
+        /// HomePage.Layout builds the page in code and supplies InitializeComponent.
         /// </summary>
         public HomePage()
         {

@@ -28,7 +28,7 @@ namespace CyleRia.Views.TabletViews.ClassDetailsViews
         {
             InitializeComponent();
 
-            // The category tags come from CreateCategoryTemplate (ClassDetailsHeaderView.2.xaml.cs).
+            // The category tags come from CreateCategoryTemplate (ClassDetailsHeaderView.CategoryTemplate.xaml.cs).
             categoriesView.ItemTemplate = CreateCategoryTemplate();
         }
 
