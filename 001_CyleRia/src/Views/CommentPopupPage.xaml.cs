@@ -39,7 +39,7 @@ namespace CyleRia.Views
             // Whitespace-only text never enables posting, whatever its length. The resource must
             // be an int or the cast throws.
             postButton.IsEnabled = !string.IsNullOrWhiteSpace(e.NewTextValue) &&
-                                           (e.NewTextValue.Length >= (int)Application.Current.Resources["MinСharacters"]);
+                                           (e.NewTextValue.Length >= (int)Application.Current.Resources["MinCharacters"]);
         }
 
         private void CancelButtonClicked(object sender, EventArgs e)
