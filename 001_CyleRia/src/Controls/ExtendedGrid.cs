@@ -206,28 +206,26 @@ namespace CyleRia.Controls
                 {
                     var itemHeight = UpdateColumnSpacing();
                     int columns = this.ColumnDefinitions.Count;
-                    int row = 0;
                     int column = 0;
+                    int row = 0;
 
                     foreach (var item in newValue)
                     {
-                        // The counter named row is passed as the column index and column as the
-                        // row index, so a row definition is added each time a new line of items
-                        // starts.
-                        if (row == 0)
+                        // A row definition is added each time a new line of items starts.
+                        if (column == 0)
                         {
                             RowDefinitions.Add(new RowDefinition { Height = (GridLength)itemHeight });
                         }
 
-                        Children.Add(CreateChildView(item), row, column);
-                        if (row + 1 == columns)
+                        Children.Add(CreateChildView(item), column, row);
+                        if (column + 1 == columns)
                         {
-                            row = 0;
-                            column++;
+                            column = 0;
+                            row++;
                         }
                         else
                         {
-                            row++;
+                            column++;
                         }
                     }
 

@@ -125,18 +125,18 @@ namespace CyleRia.ViewModels
                     return;
 
                 var strs = str.Split('-').ToList();
-                var min = int.TryParse(strs[0], out var lessThan);
-                var max = int.TryParse(strs[1], out var moreThan);
+                var hasMin = int.TryParse(strs[0], out var minLength);
+                var hasMax = int.TryParse(strs[1], out var maxLength);
 
                 var filter = new FilterModel();
-                if (min)
+                if (hasMin)
                 {
-                    filter.MinLength = lessThan;
+                    filter.MinLength = minLength;
                 }
 
-                if (max)
+                if (hasMax)
                 {
-                    filter.MaxLength = moreThan;
+                    filter.MaxLength = maxLength;
                 }
 
                 // The old filter is cleared before saving so only the duration bounds apply on the
