@@ -197,15 +197,15 @@ namespace CyleRia
         /// </summary>
         public bool GoBack()
         {
-            var isMasterDetailMainPage = Current.MainPage as MasterDetailPage;
+            var masterDetailPage = Current.MainPage as MasterDetailPage;
 
-            if (isMasterDetailMainPage != null)
+            if (masterDetailPage != null)
             {
-                var currentPage = (isMasterDetailMainPage.Detail).Navigation;
+                var detailNavigation = (masterDetailPage.Detail).Navigation;
 
                 // More than one page on the detail stack, or the menu open, lets the press through
                 // with no quit prompt.
-                if (currentPage.NavigationStack.Count > 1 || isMasterDetailMainPage.IsPresented)
+                if (detailNavigation.NavigationStack.Count > 1 || masterDetailPage.IsPresented)
                 {
 
                     return true;

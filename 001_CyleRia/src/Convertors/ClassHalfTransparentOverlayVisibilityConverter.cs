@@ -13,12 +13,12 @@ namespace CyleRia.Convertors
         {
             //check program access
             if (parameter is View view && view.Parent != null 
-                && view.Parent is ClassTemplateControl cusView 
-                && cusView != null 
-                && cusView.PageBindingContext is ProgramDetailsPageViewModel)
+                && view.Parent is ClassTemplateControl templateControl 
+                && templateControl != null 
+                && templateControl.PageBindingContext is ProgramDetailsPageViewModel)
             {
-                if (cusView.AccessMode == AccessStateEnum.DeviceRegisteredTrialExpired
-                    || cusView.AccessMode == AccessStateEnum.UserRegisteredTrialExpired)
+                if (templateControl.AccessMode == AccessStateEnum.DeviceRegisteredTrialExpired
+                    || templateControl.AccessMode == AccessStateEnum.UserRegisteredTrialExpired)
                 {
                     return true;
                 }

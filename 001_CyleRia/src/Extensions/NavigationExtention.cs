@@ -83,10 +83,10 @@ namespace CyleRia.Extensions
             return navigationService.NavigateAsync(typeof(TViewModel).FullName, parameters, useModalNavigation, animated);
         }
 
-        public static async Task ResetNavigation<TMenuViewModel, TNavigationViewModel1, TViewModel>(
+        public static async Task ResetNavigation<TMenuViewModel, TNavigationViewModel, TViewModel>(
             this INavigationService navigationService, NavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true, params string[] deepNavigation) where TViewModel : BindableBase
         {
-            string resetNavigationString = "app:///" + typeof(TMenuViewModel).FullName + "/" + typeof(TNavigationViewModel1).FullName + "/" + typeof(TViewModel).FullName;
+            string resetNavigationString = "app:///" + typeof(TMenuViewModel).FullName + "/" + typeof(TNavigationViewModel).FullName + "/" + typeof(TViewModel).FullName;
 
             if (deepNavigation != null && deepNavigation.Length > 0)
             {
@@ -116,10 +116,10 @@ namespace CyleRia.Extensions
         /// Same as the generic overload, but the target view model is given as a Type and the
         /// navigation is not forced onto the main thread.
         /// </summary>
-        public static async Task ResetNavigation<TMenuViewModel, TNavigationViewModel1>(
+        public static async Task ResetNavigation<TMenuViewModel, TNavigationViewModel>(
             this INavigationService navigationService, Type viewModel, NavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true, params string[] deepNavigation)
         {
-            string resetNavigationString = "app:///" + typeof(TMenuViewModel).FullName + "/" + typeof(TNavigationViewModel1).FullName + "/" + viewModel.FullName;
+            string resetNavigationString = "app:///" + typeof(TMenuViewModel).FullName + "/" + typeof(TNavigationViewModel).FullName + "/" + viewModel.FullName;
 
             if (deepNavigation != null && deepNavigation.Length > 0)
             {
@@ -223,10 +223,10 @@ namespace CyleRia.Extensions
         /// <summary>
         /// Relative URI that builds menu, navigation page and target on top of the current stack.
         /// </summary>
-        public static Task InitMenu<TMenuViewModel, TNavigationViewModel1, TViewModel>(
+        public static Task InitMenu<TMenuViewModel, TNavigationViewModel, TViewModel>(
             this INavigationService navigationService, NavigationParameters parameters = null, bool? useModalNavigation = null, bool animated = true) where TViewModel : BindableBase
         {
-            return navigationService.NavigateAsync(typeof(TMenuViewModel).FullName + "/" + typeof(TNavigationViewModel1).FullName + "/" + typeof(TViewModel).FullName, parameters, useModalNavigation, animated);
+            return navigationService.NavigateAsync(typeof(TMenuViewModel).FullName + "/" + typeof(TNavigationViewModel).FullName + "/" + typeof(TViewModel).FullName, parameters, useModalNavigation, animated);
         }
 
         public static string CurrentPageFromNavigationUriPath(this string navigationUriPath)

@@ -31,7 +31,7 @@ namespace CyleRia.Managers
         private readonly IPurchaseRepository _purchaseRepository;
         private readonly ITrackerService _trackerService;
         private readonly IRefitService _refitService;
-        private IZendeskApiService _deskApiService;
+        private IZendeskApiService _zendeskApiService;
 
         private readonly IFilterRepository _filterRepository;
         private readonly IDownloadsFilterRepository _downloadsFilterRepository;
@@ -529,7 +529,7 @@ namespace CyleRia.Managers
         {
             var tokenAuth = Encoding.ASCII.GetBytes("support@helpdesk.example/token:ZENDESK_API_TOKEN");
 
-            if (_deskApiService == null)
+            if (_zendeskApiService == null)
             {
                 var httpClient = new HttpClient()
                 {
@@ -537,7 +537,7 @@ namespace CyleRia.Managers
                     Timeout = TimeSpan.FromSeconds(ConstantHelper.RequestTimeout)
                 };
                 httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(tokenAuth));
-                _deskApiService = RestService.For<IZendeskApiService>(httpClient);
+                _zendeskApiService = RestService.For<IZendeskApiService>(httpClient);
             }
 
             AttachmentResponseApiModel response = null;
@@ -546,14 +546,14 @@ namespace CyleRia.Managers
                 var bytes = LogHelper.GetCurrentLogBytes();
                 if (bytes != null)
                 {
-                    response = await _apiService.Request(() => _deskApiService.FirstAttachment(new ByteArrayPart(bytes, "CurrentSessionLoger.log"), "CurrentSessionLoger.log"));
+                    response = await _apiService.Request(() => _zendeskApiService.FirstAttachment(new ByteArrayPart(bytes, "CurrentSessionLoger.log"), "CurrentSessionLoger.log"));
                 }
 
                 bytes = LogHelper.GetLastSessionLogBytes();
                 if (bytes != null)
                 {
                     await _apiService.Request(() =>
-                        _deskApiService.AdditionalAttachment(new ByteArrayPart(bytes, "LastSessionLoger.log"),
+                        _zendeskApiService.AdditionalAttachment(new ByteArrayPart(bytes, "LastSessionLoger.log"),
                             "LastSessionLoger.log", response.upload.token));
                 }
 
@@ -561,7 +561,7 @@ namespace CyleRia.Managers
                 if (bytes != null)
                 {
                     await _apiService.Request(() =>
-                        _deskApiService.AdditionalAttachment(new ByteArrayPart(bytes, "PermanentLogger.log"),
+                        _zendeskApiService.AdditionalAttachment(new ByteArrayPart(bytes, "PermanentLogger.log"),
                             "PermanentLogger.log", response.upload.token));
                 }
             }
@@ -607,7 +607,7 @@ namespace CyleRia.Managers
             ticket.ticket.custom_fields.Add(new TicketApiModel.Custom_Field() { id = 360029689871, value = deviceHardwareName });
             ticket.ticket.custom_fields.Add(new TicketApiModel.Custom_Field() { id = 360029619992, value = platformVersion });
 
-            return await _apiService.Request(() => _deskApiService.CreateTicket(ticket));
+            return await _apiService.Request(() => _zendeskApiService.CreateTicket(ticket));
         }
 
         public async Task VerifySubscriptionAsync()

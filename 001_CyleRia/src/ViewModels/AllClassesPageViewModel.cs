@@ -174,11 +174,11 @@ namespace CyleRia.ViewModels
 
             // Paging, page size and page count always come from the data manager's reply, not from
             // the requested index, so a shrunken result set cannot leave the page past its end.
-            var (result, pageIndex, number, totalPag, _) = await DataManager.GetClasses(_filter, _selectedSortItem?.SortType, IsFavorites, _currentPage);
+            var (result, pageIndex, pageSize, totalPages, _) = await DataManager.GetClasses(_filter, _selectedSortItem?.SortType, IsFavorites, _currentPage);
 
             _currentPage = pageIndex;
-            _numberPerPage = number;
-            _totalPages = totalPag;
+            _numberPerPage = pageSize;
+            _totalPages = totalPages;
             YogaClasses = new ObservableRangeCollection<ClassModel>(result);
             IsLoadingClasses = false;
             UserDialogs.Instance.HideLoading();
@@ -202,11 +202,11 @@ namespace CyleRia.ViewModels
             UserDialogs.Instance.ShowLoading();
             IsLoadingClasses = true;
 
-            var (result, pageIndex, number, totalPag, _) = await DataManager.GetClasses(_filter, _selectedSortItem?.SortType, IsFavorites, _currentPage - 1);
+            var (result, pageIndex, pageSize, totalPages, _) = await DataManager.GetClasses(_filter, _selectedSortItem?.SortType, IsFavorites, _currentPage - 1);
 
             _currentPage = pageIndex;
-            _numberPerPage = number;
-            _totalPages = totalPag;
+            _numberPerPage = pageSize;
+            _totalPages = totalPages;
             YogaClasses = new ObservableRangeCollection<ClassModel>(result);
             IsLoadingClasses = false;
             UserDialogs.Instance.HideLoading();
@@ -231,11 +231,11 @@ namespace CyleRia.ViewModels
             UserDialogs.Instance.ShowLoading();
             IsLoadingClasses = true;
 
-            var (result, pageIndex, number, totalPag, _) = await DataManager.GetClasses(_filter, _selectedSortItem?.SortType, IsFavorites, _currentPage + 1);
+            var (result, pageIndex, pageSize, totalPages, _) = await DataManager.GetClasses(_filter, _selectedSortItem?.SortType, IsFavorites, _currentPage + 1);
 
             _currentPage = pageIndex;
-            _numberPerPage = number;
-            _totalPages = totalPag;
+            _numberPerPage = pageSize;
+            _totalPages = totalPages;
             YogaClasses = new ObservableRangeCollection<ClassModel>(result);
             IsLoadingClasses = false;
             UserDialogs.Instance.HideLoading();
@@ -255,11 +255,11 @@ namespace CyleRia.ViewModels
             IsLoadingClasses = true;
             // With no pages yet _totalPages is 0, so index -1 is requested and the data manager
             // decides what that means.
-            var (result, pageIndex, number, totalPag, _) = await DataManager.GetClasses(_filter, _selectedSortItem?.SortType, IsFavorites, _totalPages - 1);
+            var (result, pageIndex, pageSize, totalPages, _) = await DataManager.GetClasses(_filter, _selectedSortItem?.SortType, IsFavorites, _totalPages - 1);
 
             _currentPage = pageIndex;
-            _numberPerPage = number;
-            _totalPages = totalPag;
+            _numberPerPage = pageSize;
+            _totalPages = totalPages;
             YogaClasses = new ObservableRangeCollection<ClassModel>(result);
             IsLoadingClasses = false;
             UserDialogs.Instance.HideLoading();
@@ -536,11 +536,11 @@ namespace CyleRia.ViewModels
 
 
             IsLoadingClasses = true;
-            var (result, pageIndex, number, totalPag, _) = await DataManager.GetClasses(_filter, _selectedSortItem?.SortType, IsFavorites, _currentPage + 1);
+            var (result, pageIndex, pageSize, totalPages, _) = await DataManager.GetClasses(_filter, _selectedSortItem?.SortType, IsFavorites, _currentPage + 1);
             
             _currentPage = pageIndex;
-            _numberPerPage = number;
-            _totalPages = totalPag;
+            _numberPerPage = pageSize;
+            _totalPages = totalPages;
 
             Device.BeginInvokeOnMainThread(() =>
             {

@@ -174,9 +174,9 @@ namespace CyleRia.ViewModels
                 {
                     // Focus options live in groups rather than categories, so the option is
                     // removed from every group.
-                    foreach (var filtrGroup in _filter.FilterFocuseGroups)
+                    foreach (var group in _filter.FilterFocuseGroups)
                     {
-                        filtrGroup.FilterOptions.Remove(tuple.Item1);
+                        group.FilterOptions.Remove(tuple.Item1);
                     }
                 }
             }

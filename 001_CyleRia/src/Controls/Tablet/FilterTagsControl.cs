@@ -171,7 +171,7 @@ namespace CyleRia.Controls.Tablet
 
             // Running width estimate for the tag, starting with the 24 units taken by the type
             // icon.
-            var imageIconWidth = 24.0;
+            var estimatedTagWidth = 24.0;
             int index = 0;
             foreach (var item in items)
             {
@@ -184,13 +184,13 @@ namespace CyleRia.Controls.Tablet
                 }
                 var label = CreateLabel(item.Title);
                 // Each option adds its text width plus 40 for the clear icon and spacing.
-                imageIconWidth += _textWidthCalculator.GetWidth(item.Title) + 40;
+                estimatedTagWidth += _textWidthCalculator.GetWidth(item.Title) + 40;
                 // The last option only has to fit within Width. Any earlier option must leave 50
                 // units for a possible "+N more" label. Example: with Width 400 and titles 120 and
                 // 130 wide, the running total is 24+160=184, then 354. That exceeds 350 on a
                 // non-last item, so "+1 more" is shown instead of the second option.
-                if ((items.Last() == item && imageIconWidth > Width) ||
-                    (items.Last() != item && imageIconWidth > Width - 50))
+                if ((items.Last() == item && estimatedTagWidth > Width) ||
+                    (items.Last() != item && estimatedTagWidth > Width - 50))
                 {
                     // index options were shown, so the count covers this item and everything after
                     // it.

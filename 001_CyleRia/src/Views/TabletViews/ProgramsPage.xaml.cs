@@ -27,8 +27,8 @@ namespace CyleRia.Views.TabletViews
             // to the first header in grid order.
             var targetView = programsGrid.Children.FirstOrDefault(c => (c is StackLayout) &&
                                                                        ((StackLayout) c).Children
-                                                                                        .Any(c2 => (c2 is Label) &&
-                                                                                            ((Label) c2).Text ==
+                                                                                        .Any(child => (child is Label) &&
+                                                                                            ((Label) child).Text ==
                                                                                              category.CategoryName));
 
 			// A category with no header in the grid leaves the scroll position unchanged.
