@@ -195,10 +195,7 @@ namespace CyleRia.Helpers
         }
         static void SetDateTime(string name, DateTime value)
         {
-            var dateTime = Convert.ToDateTime(value);
-            dateTime = dateTime.ToUniversalTime();
-            var ticks = -dateTime.Ticks;
-            Preferences.Set(name, ticks);
+            Preferences.Set(name, -value.ToUniversalTime().Ticks);
         }
     }
 }

@@ -331,8 +331,7 @@ namespace CyleRia.Managers
                 return true;
             }
 
-            var request = new List<FavoriteApiModel>();
-            request = classes.Select(c => new FavoriteApiModel() { ParentId = c.ParentId, IsFavorite = false }).ToList();
+            var request = classes.Select(c => new FavoriteApiModel() { ParentId = c.ParentId, IsFavorite = false }).ToList();
             return await _apiService.Request(() => _refitService.PostFavorites(request), RefreshToken);
 
         }
@@ -393,8 +392,7 @@ namespace CyleRia.Managers
             else
             {
                 // register user with device so need to first get device login token
-                var login = await Login(ConstantHelper.DeviceUsername, string.Empty, false);            // don't save any tokens
-                deviceToken = login;
+                deviceToken = await Login(ConstantHelper.DeviceUsername, string.Empty, false);            // don't save any tokens
             }
 
             return await _apiService.Request(() => _refitService.Register(Mapper.UserModelToUserApiModel(user), deviceToken), RefreshToken);

@@ -47,11 +47,9 @@ namespace CyleRia.Repositories
         public FileDbModel GetFile(string url)
         {
             LogHelper.Debug();
-            var file = DbInstanse.All<FileDbModel>()
+            return DbInstanse.All<FileDbModel>()
                  .Where(f => f.Url == url)
                  .FirstOrDefault();
-
-            return file;
         }
 
         public void SaveClassModel(ClassDbModel classModel)

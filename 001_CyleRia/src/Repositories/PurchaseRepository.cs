@@ -27,8 +27,7 @@ namespace CyleRia.Repositories
         public UserPurchaseDbModel GetPurchaseByDate(string name, DateTimeOffset date)
         {
             // Throws if more than one purchase has the same user and transaction time.
-            var result = DbInstanse.All<UserPurchaseDbModel>().ToList().SingleOrDefault(item => item.TransactionDateUtc == date && item.Username == name);
-            return result;
+            return DbInstanse.All<UserPurchaseDbModel>().ToList().SingleOrDefault(item => item.TransactionDateUtc == date && item.Username == name);
         }
 
         public UserPurchaseDbModel GetPurchaseById(string id)

@@ -26,8 +26,7 @@ namespace CyleRia.Views
         {
             base.OnAppearing();
 
-            var master = Application.Current.MainPage;
-            _masterPage = master as MenuPage;
+            _masterPage = Application.Current.MainPage as MenuPage;
 
             if (_masterPage != null)
             {

@@ -50,8 +50,7 @@ namespace CyleRia.Views
         {
            base.OnAppearing(); 
 
-            var page = App.Current.MainPage;
-            _masterPage = page as MenuPage;
+            _masterPage = App.Current.MainPage as MenuPage;
             if (_masterPage != null)
             {
                 // Swipe-open of the menu is blocked during playback and restored in

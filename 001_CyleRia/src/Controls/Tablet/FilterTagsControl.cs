@@ -336,14 +336,13 @@ namespace CyleRia.Controls.Tablet
 
         CachedImage CreateTypeImage(FilterType type)
         {
-            var image = new CachedImage()
+            return new CachedImage()
             {
                 Source = (string)new FilterTypeToSquareImageSourceConverter().Convert(type, null, null, null),
                 WidthRequest = 16,
                 VerticalOptions = LayoutOptions.Fill,
                 HorizontalOptions = LayoutOptions.Start
             };
-            return image;
         }
 
         Label CreateLabel(string title, bool addMinWidthRequest = false)

@@ -60,7 +60,7 @@ namespace CyleRia.Helpers.Mappers
                 filter.IncludeAudio = dbModel.IncludedAudio ?? true;
                 filter.IncludeVideo = dbModel.IncludeVideo ?? true;
                 filter.IncludeAudioWithSlides = dbModel.IncludeAudioWithSlides ?? true;
-                filter.KeywordSearch = dbModel.KeywordSearch ?? null;
+                filter.KeywordSearch = dbModel.KeywordSearch;
             }
             return filter;
         }

@@ -365,7 +365,7 @@ namespace CyleRia.Helpers.Mappers
             // ImageUrl when it is blank.
             var urlImage = (Device.Idiom == TargetIdiom.Tablet || string.IsNullOrWhiteSpace(apiModel.PhoneImageUrl)) ? apiModel.ImageUrl : apiModel.PhoneImageUrl;
 
-            var model = new ProgramModel
+            return new ProgramModel
             {
                 Id = apiModel.Id,
                 Name = apiModel.Title,
@@ -383,8 +383,6 @@ namespace CyleRia.Helpers.Mappers
                 ShareUrl = $"{ConstantHelper.ProgramSharingBaseUrl}{apiModel.Id}",
                 YogaClasses = apiModel.ClassList?.Classes == null ? new ObservableRangeCollection<ClassModel>() : new ObservableRangeCollection<ClassModel>(apiModel.ClassList.Classes.ClassesApiToClasses())
             };
-
-            return model;
         }
 
         public static List<ClassCategoryModel> ClassCategoriesApiModelToClassCategoriesModel(this List<ClassCategoryApiModel> apiItems)
