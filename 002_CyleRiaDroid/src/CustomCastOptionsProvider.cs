@@ -20,8 +20,7 @@ namespace CyleRia.Droid
         public CastOptions GetCastOptions(Context appContext)
         {
             var appId = "CAST_RECEIVER_APP_ID";
-            CastOptions castOptions = new CastOptions.Builder().SetReceiverApplicationId(appId).Build();
-            return castOptions;
+            return new CastOptions.Builder().SetReceiverApplicationId(appId).Build();
         }
     }
 }

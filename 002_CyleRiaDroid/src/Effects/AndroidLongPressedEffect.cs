@@ -32,7 +32,6 @@ namespace CyleRia.Droid.Effects
 
         public AndroidLongPressedEffect()
         {
-            var element = Element;
         }
 
         protected override void OnAttached()

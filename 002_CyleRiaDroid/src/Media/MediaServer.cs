@@ -21,15 +21,14 @@ namespace CyleRia.Droid.Media
     public class MediaServer : IMediaServer
     {
 
-        private WebServer _mediaServer;
+        private WebServer _webServer;
         private string _fileSystemPath;
         private int _port;
         private string _urlPrefix;
         private string _baseRoute;
         private CancellationTokenSource _cancellationTokenSource;
-        private CancellationToken _cancellationToken;
 
-        public bool Active => _mediaServer != null && _mediaServer.State == WebServerState.Listening;
+        public bool Active => _webServer != null && _webServer.State == WebServerState.Listening;
 
         public MediaServer()
         {
@@ -42,7 +41,7 @@ namespace CyleRia.Droid.Media
             // folder are ready when the old instance is replaced.
             var fileModule = new FileModule(baseRoute, new FileSystemProvider(_fileSystemPath, true));
 
-            if (_mediaServer != null) { Stop(); }
+            if (_webServer != null) { Stop(); }
 
             // A new free port is picked on every create, so URLs from GetMediaUri built before a
             // re-create point at the old port.
@@ -51,20 +50,19 @@ namespace CyleRia.Droid.Media
             // loopback, which the TV needs to reach it.
             _urlPrefix = $"http://*:{_port}";
 
-            _mediaServer = new WebServer(o => o.WithUrlPrefix(_urlPrefix).WithMode(HttpListenerMode.EmbedIO)).WithCors().WithModule(fileModule);
+            _webServer = new WebServer(o => o.WithUrlPrefix(_urlPrefix).WithMode(HttpListenerMode.EmbedIO)).WithCors().WithModule(fileModule);
             _baseRoute = baseRoute;
         }
 
         public async Task Run()
         {
-            if (_mediaServer != null)
+            if (_webServer != null)
             {
                 _cancellationTokenSource = new CancellationTokenSource();
-                _cancellationToken = _cancellationTokenSource.Token;
 
                 // Completes only when the token is cancelled or the server fails, so callers
                 // should not await this on a path that must return.
-                await _mediaServer.RunAsync(_cancellationToken);
+                await _webServer.RunAsync(_cancellationTokenSource.Token);
             }
             else {
                 LogHelper.Warn($"Media Server is not created. Running stopped");
@@ -74,10 +72,10 @@ namespace CyleRia.Droid.Media
         public void Stop()
         {
             _cancellationTokenSource?.Cancel();
-            // Throws if no server was created, because _mediaServer is dereferenced without a null
+            // Throws if no server was created, because _webServer is dereferenced without a null
             // check.
-            _mediaServer.Dispose();
-            _mediaServer = null;
+            _webServer.Dispose();
+            _webServer = null;
         }
 
         private int GetFreeTcpPort()
@@ -109,9 +107,7 @@ namespace CyleRia.Droid.Media
 
             string host = inetAddress.HostAddress;
 
-            string urlPrifix = $"http://{host}:{_port}";
-
-            return urlPrifix;
+            return $"http://{host}:{_port}";
         }
 
         public Android.Net.Uri GetMediaUri(Android.Net.Uri uri, Context context)

@@ -142,8 +142,7 @@ namespace CyleRia.Droid.Renderers
                 LogHelper.Debug("AudioPlayer: creating control");
                 _linearLayout = new LinearLayout(Context);
                 _linearLayout.SetBackgroundColor(Android.Graphics.Color.Black);
-                LinearLayout.LayoutParams linearLayoutParams = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.MatchParent);
-                _linearLayout.LayoutParameters = linearLayoutParams;
+                _linearLayout.LayoutParameters = new LinearLayout.LayoutParams(LinearLayout.LayoutParams.MatchParent, LinearLayout.LayoutParams.MatchParent);
                 // A timeout of 0 keeps the controller permanently shown, and touch does not hide
                 // it.
                 _localPlayerView = new PlayerView(Context) { ControllerHideOnTouch = false, ControllerShowTimeoutMs = 0 };

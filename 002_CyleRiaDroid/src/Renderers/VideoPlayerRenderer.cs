@@ -148,13 +148,13 @@ namespace CyleRia.Droid.Renderers
                     activity.RequestedOrientation = Android.Content.PM.ScreenOrientation.Landscape;
                 }
 
-                _decor = ((Android.App.Activity)MainActivity.MainActivityInstance).Window.DecorView;
+                _decor = MainActivity.MainActivityInstance.Window.DecorView;
                 // Must be read before GoToFullScreen overwrites it; DisposeCommand restores it.
                 _prevSystemUiVisibilityState = _decor.SystemUiVisibility;
                 GoToFullScreen();
                 _decor.SetOnSystemUiVisibilityChangeListener(this);
-                ((Android.App.Activity)MainActivity.MainActivityInstance).Window.AddFlags(WindowManagerFlags.KeepScreenOn);
-                ((Android.App.Activity)MainActivity.MainActivityInstance).Window.AddFlags(WindowManagerFlags.Fullscreen);
+                MainActivity.MainActivityInstance.Window.AddFlags(WindowManagerFlags.KeepScreenOn);
+                MainActivity.MainActivityInstance.Window.AddFlags(WindowManagerFlags.Fullscreen);
 
                 await UpdateOrCreateMediaElement();
             }
@@ -162,8 +162,7 @@ namespace CyleRia.Droid.Renderers
 
         protected override async void OnElementPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs e)
         {
-            VideoPlayer videoPlayer = sender as VideoPlayer;
-            if (videoPlayer != null)                                                 
+            if (sender is VideoPlayer)                                                 
             {
                 if(e.PropertyName == VideoPlayer.VideoSourceProperty.PropertyName)
                 {
@@ -189,9 +188,8 @@ namespace CyleRia.Droid.Renderers
 
                 _linearLayout = new LinearLayout(Context){};
                 _linearLayout.SetBackgroundColor(Android.Graphics.Color.Black);
-                var linearLayoutParams = new LinearLayout.LayoutParams(LayoutParams.MatchParent,
-                                                                       LayoutParams.MatchParent);
-                _linearLayout.LayoutParameters = linearLayoutParams;
+                _linearLayout.LayoutParameters = new LinearLayout.LayoutParams(LayoutParams.MatchParent,
+                                                                               LayoutParams.MatchParent);
                 _linearLayout.Click += _linearLayout_Click;
 
                 //Create the ExoPlayer player view.
@@ -326,9 +324,9 @@ namespace CyleRia.Droid.Renderers
                     _mediaSourceBuilder?.Dispose();
                     
                     var activity = (Android.App.Activity)Context;
-                    ((Android.App.Activity)MainActivity.MainActivityInstance).Window.ClearFlags(WindowManagerFlags.KeepScreenOn);
-                    ((Android.App.Activity)MainActivity.MainActivityInstance).Window.ClearFlags(WindowManagerFlags.Fullscreen);
-                    var decor = ((Android.App.Activity)MainActivity.MainActivityInstance).Window.DecorView;
+                    MainActivity.MainActivityInstance.Window.ClearFlags(WindowManagerFlags.KeepScreenOn);
+                    MainActivity.MainActivityInstance.Window.ClearFlags(WindowManagerFlags.Fullscreen);
+                    var decor = MainActivity.MainActivityInstance.Window.DecorView;
                     decor.SetOnSystemUiVisibilityChangeListener(null);
                     // Restores the system UI state that was saved before the view went full
                     // screen.
@@ -781,12 +779,12 @@ namespace CyleRia.Droid.Renderers
         #region IVisibilityListener
 
         /// <summary>
-        /// p0 is the visibility of the local controller. On tablets the element's bottom margin
+        /// visibility is that of the local controller. On tablets the element's bottom margin
         /// follows the controls' height in dp; for example, 144 px at density 3.0 gives 48.
         /// </summary>
-        public void OnVisibilityChange(int p0)
+        public void OnVisibilityChange(int visibility)
         {
-            if (p0 == (int)ViewStates.Gone)
+            if (visibility == (int)ViewStates.Gone)
             {
                 Element?.HideBackCommand?.Execute(null);
                 if (Device.Idiom == TargetIdiom.Tablet)
@@ -795,7 +793,7 @@ namespace CyleRia.Droid.Renderers
                     GoToFullScreen();
                 }
             }
-            else if (p0 == (int)ViewStates.Visible)
+            else if (visibility == (int)ViewStates.Visible)
             {
                 if (Device.Idiom == TargetIdiom.Tablet)
                 {
