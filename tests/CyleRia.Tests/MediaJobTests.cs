@@ -192,12 +192,7 @@ namespace CyleRia.Tests
                 Host.Back();
                 Shown<HomePageViewModel>();
             }
-            Host.OpenMenu();
-            Settle();
-            Tap("My Downloads");
-            Shown<DownloadsPageViewModel>();
-            Tap("Settings");
-            Shown<DownloadsSettingsPageViewModel>();
+            OpenDownloadSettings();
             Sees("1 MB");
 
             Host.Confirm(true);
@@ -215,13 +210,7 @@ namespace CyleRia.Tests
         public void Turning_off_wifi_only_downloads_on_cellular_without_asking()
         {
             LogIn("learner");
-            Host.OpenMenu();
-            Settle();
-            Tap("My Downloads");
-            Shown<DownloadsPageViewModel>();
-            Tap("Settings");
-            Shown<DownloadsSettingsPageViewModel>();
-            var settings = Host.Invoke(() => (DownloadsSettingsPageViewModel)Host.CurrentPage.BindingContext);
+            var settings = OpenDownloadSettings();
             Assert.True(Host.Invoke(() => settings.DownloadOnlyWifi));
             Host.Toggle("Download only via Wi-Fi");
             Settle();
@@ -243,12 +232,7 @@ namespace CyleRia.Tests
         public void Storage_switched_to_the_sd_card_shows_no_error_back_at_home()
         {
             LogIn("learner");
-            Host.OpenMenu();
-            Settle();
-            Tap("My Downloads");
-            Shown<DownloadsPageViewModel>();
-            Tap("Settings");
-            var settings = Shown<DownloadsSettingsPageViewModel>();
+            var settings = OpenDownloadSettings();
 
             Host.Toggle("Store downloads on SD card storage");
             Settle();
@@ -285,6 +269,19 @@ namespace CyleRia.Tests
             Shown<HomePageViewModel>();
             var details = OpenClass("Morning Sun Flow");
             Assert.Equal("Downloaded", Host.Invoke(() => details.DownloadTitle));
+        }
+
+        /// <summary>
+        /// My Downloads from the menu, then its settings page.
+        /// </summary>
+        private DownloadsSettingsPageViewModel OpenDownloadSettings()
+        {
+            Host.OpenMenu();
+            Settle();
+            Tap("My Downloads");
+            Shown<DownloadsPageViewModel>();
+            Tap("Settings");
+            return Shown<DownloadsSettingsPageViewModel>();
         }
 
         private void StartAtHome()
