@@ -336,6 +336,30 @@ namespace CyleRia.Tests
             Assert.Equal(101, Host.Invoke(() => related.Class.Id));
         }
 
+        [Fact]
+        public void Class_details_that_failed_to_load_keep_the_class_and_load_when_the_connection_returns()
+        {
+            StartAsDevice();
+            var vm = OpenAllClasses();
+            ClassRecord balance;
+            lock (Store.Lock)
+            {
+                balance = Store.Data.Classes.First(c => c.Title == "Balance Lab");
+                Store.Data.Classes.Remove(balance);
+            }
+
+            var details = OpenClass(vm, "Balance Lab");
+
+            Assert.Equal(108, Host.Invoke(() => details.Class.Id));
+            lock (Store.Lock)
+            {
+                Store.Data.Classes.Add(balance);
+            }
+            Host.Network(NetworkAccess.None);
+            Host.Network(NetworkAccess.Internet, ConnectionProfile.WiFi);
+            Sees("Audio with slides: balance poses step by step.");
+        }
+
         // ---- favorites ----
 
         [Fact]

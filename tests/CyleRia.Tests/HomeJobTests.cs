@@ -1,7 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Threading.Tasks;
 using CyleRia.ApiServer;
 using CyleRia.Helpers;
 using CyleRia.Models.Views;
@@ -304,6 +308,34 @@ namespace CyleRia.Tests
             Tap("Details");
             Sees("Who is this for?");
             Assert.DoesNotContain(Host.Elements(), e => e is Controls.PdfControl);
+        }
+
+        [Fact]
+        public void Program_guide_cut_off_mid_download_leaves_no_part_written_file()
+        {
+            // The guide's server promises 1000 bytes, sends a few and hangs up, as when the network drops.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var serving = Task.Run(() =>
+            {
+                using var client = listener.AcceptTcpClient();
+                var stream = client.GetStream();
+                stream.Read(new byte[4096]);
+                stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 1000\r\n\r\n%PDF-1.4\n"));
+            });
+            lock (Store.Lock)
+            {
+                Store.Data.Programs.First(p => p.Id == 501).GuideURL = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/guide-501.pdf";
+            }
+            StartAtHome();
+            OpenProgramFromHome(501);
+
+            Tap("Guide");
+
+            Assert.True(serving.Wait(Timeout));
+            listener.Stop();
+            Settle();
+            Assert.Empty(Directory.GetFiles(Path.Combine(DataDir, "YogaMedia"), "guide-501_*"));
         }
 
         [Fact]

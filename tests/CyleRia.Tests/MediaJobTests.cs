@@ -99,6 +99,27 @@ namespace CyleRia.Tests
         }
 
         [Fact]
+        public void Review_written_on_a_downloaded_class_keeps_playing_the_copy_on_the_device()
+        {
+            LogIn("learner");
+            OpenClass("Morning Sun Flow");
+            Tap("Download");
+            WaitForAlert("Class has been downloaded");
+
+            Tap("WRITE A REVIEW");
+            Shown<WriteReviewPageViewModel>();
+            Run(vm => ((WriteReviewPageViewModel)vm).StarTappedCommand, 4);
+            Type("Type your review...", "Calm start");
+            Tap("POST REVIEW");
+            Shown<ClassDetailsPageViewModel>();
+            Sees("Calm start");
+            Tap("Play");
+
+            var video = Shown<VideoPageViewModel>();
+            Assert.True(File.Exists(Host.Invoke(() => video.Url)), Host.Invoke(() => video.Url));
+        }
+
+        [Fact]
         public void Fifth_download_without_a_subscription_shows_the_downloads_limit()
         {
             LogIn("learner");

@@ -1,3 +1,5 @@
+using System;
+using System.IO;
 using System.Linq;
 using CyleRia.ViewModels;
 using Xunit;
@@ -73,6 +75,25 @@ namespace CyleRia.Tests
             // Name and email stay for the next message; subject and message are cleared.
             Assert.Equal(("Anna Field", ""), Host.Invoke(() => (contact.ContactModel.Name, contact.ContactModel.Subject)));
             // A device has no user to fill in: the server's empty answer shows no alert.
+            Assert.Empty(Dialogs("alert"));
+        }
+
+        [Fact]
+        public void Contact_support_without_the_current_log_sends_the_ticket_and_shows_no_error()
+        {
+            StartAtHome();
+            OpenContactPage();
+            Type("Name (*)", "Anna Field");
+            Type("Email (*)", "anna@example.com");
+            Type("Subject (*)", "Playback");
+            Type("Message (*)", "The video stops.");
+            // The log folder of this test run (TestSetup); the other logs join the current one's upload.
+            File.Delete(Path.Combine(Path.GetTempPath(), "cyleria-tests-" + Environment.ProcessId, "CurrentSessionLog.log"));
+
+            Tap("Send");
+
+            Assert.True(Host.WaitUntil(() => Dialogs("toast").Contains("Message has sent, you will be contacted by email."), Timeout), Output.ToString());
+            Assert.Null(Assert.Single(Store.Tickets).comment.uploads);
             Assert.Empty(Dialogs("alert"));
         }
 

@@ -352,7 +352,7 @@ namespace CyleRia.Extensions
 
         /// <summary>
         /// Failures are only logged, never rethrown, so a caller sees no difference between success
-        /// and failure.
+        /// and failure. A file left part-written is deleted, so the next call downloads it again.
         /// </summary>
         public static async Task DownloadAndSaveFile(this FileModel file)
         {
@@ -382,6 +382,7 @@ namespace CyleRia.Extensions
             catch (Exception ex)
             {
                 LogHelper.Error(ex, $"uri: {file.Uri}, name: {file.Name}");
+                file.DeleteFile();
             }
         }
 

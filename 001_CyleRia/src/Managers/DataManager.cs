@@ -539,6 +539,7 @@ namespace CyleRia.Managers
             }
 
             AttachmentResponseApiModel response = null;
+            // The other logs join the first upload by its token; without that upload they are not sent.
             if (contactMessageModel.IsIncludeDebugInfo)
             {
                 var bytes = LogHelper.GetCurrentLogBytes();
@@ -548,7 +549,7 @@ namespace CyleRia.Managers
                 }
 
                 bytes = LogHelper.GetLastSessionLogBytes();
-                if (bytes != null)
+                if (bytes != null && response != null)
                 {
                     await _apiService.Request(() =>
                         _zendeskApiService.AdditionalAttachment(new ByteArrayPart(bytes, "LastSessionLoger.log"),
@@ -556,7 +557,7 @@ namespace CyleRia.Managers
                 }
 
                 bytes = LogHelper.GetPermanentLogBytes();
-                if (bytes != null)
+                if (bytes != null && response != null)
                 {
                     await _apiService.Request(() =>
                         _zendeskApiService.AdditionalAttachment(new ByteArrayPart(bytes, "PermanentLogger.log"),

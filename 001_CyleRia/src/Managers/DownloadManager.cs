@@ -580,7 +580,8 @@ namespace CyleRia.Managers
                     {
                         // The head was just removed while a transfer may still be finishing. The
                         // short wait lets _isDownloading clear before the next item is tried, and
-                        // StartDownloading also refuses to run two at once.
+                        // StartDownloading also refuses to run two at once; a transfer that ends
+                        // later starts the next item itself.
                         if (_isDownloading)
                         {
                             await Task.Delay(500);
@@ -633,8 +634,13 @@ namespace CyleRia.Managers
             _isDownloading = false;
 
             // A cancelled or failed download stays at the head of the queue with its state left as
-            // Downloading. StartOrResumeDownloading restarts it later.
-            if (downloadedFile.Downloded)
+            // Downloading. StartOrResumeDownloading restarts it later. One removed from the queue
+            // meanwhile hands on to the new head.
+            if (!downloadedFile.Downloded && !DownloadQueue.Contains(fileQueueModel) && DownloadQueue.Count > 0)
+            {
+                await StartDownloading(DownloadQueue[0]);
+            }
+            else if (downloadedFile.Downloded)
             {
                 fileQueueModel.ProgressUi?.Report(1);
                 // Removing the finished item raises Remove, and that handler starts the next

@@ -311,7 +311,7 @@ namespace CyleRia.ViewModels
                     else
                     {
                         // An empty model keeps the bindings and the null checks in the commands
-                        // working when neither source returned the class.
+                        // working when the class is not stored for offline use.
                         Class = new ClassModel();
                     }
                 }
@@ -379,8 +379,8 @@ namespace CyleRia.ViewModels
 
             // Cleared so that the next OnNavigatedTo, after coming back, re-attaches progress.
             _gotInNavigating = false;
-            // The handler is removed here and added in Initialize, so the page receives updates
-            // only while it is shown.
+            // The handler is removed here and added in Initialize and again on return, so the page
+            // receives updates only while it is shown.
             OnUpdatePage -= UpdatePage;
             DetachDownloadingProgress();
 
@@ -421,6 +421,18 @@ namespace CyleRia.ViewModels
                 _gotApiResponse = true;
                 RaisePropertyChanged(nameof(IsEditAvailable));
                 Class = newData;
+                // As on the first load, the new object takes the local download state and, for a
+                // downloaded class, the copy on the device.
+                CurrentDownloadState = _downloadState;
+                if (CurrentDownloadState == DownloadStateEnum.Downloaded)
+                {
+                    var dbClass = _downloadManager.GetDownloadedClass(Class.Id);
+                    if (dbClass != null)
+                    {
+                        Class.StreamUrl = dbClass.StreamUrl;
+                        Class.DownloadUrl = dbClass.DownloadUrl;
+                    }
+                }
                 FillReviewsAndComments();
             }
         }
@@ -507,10 +519,12 @@ namespace CyleRia.ViewModels
             {
                 downloadState = Class.DownloadState;
 
-                Class = await DataManager.GetClassDetails(Class.Id);
+                // A failed request keeps the class shown so far, with its id for a later retry.
+                var apiClass = await DataManager.GetClassDetails(Class.Id);
 
-                if (Class != null)
+                if (apiClass != null)
                 {
+                    Class = apiClass;
                     _gotApiResponse = true;
                     RaisePropertyChanged(nameof(IsEditAvailable));
                     // Setting this also writes the state onto the freshly loaded Class and
